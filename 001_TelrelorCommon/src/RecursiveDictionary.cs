@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+namespace Telrelor.Common
+{
+	public class RecursiveDictionary<T> : Dictionary<T, RecursiveDictionary<T>>
+	{}
+}

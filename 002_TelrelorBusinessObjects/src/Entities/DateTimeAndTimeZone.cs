@@ -1,0 +1,23 @@
+using System;
+
+namespace Telrelor.BusinessObjects.Entities {
+    public class DateTimeAndTimeZone {
+        public virtual System.DateTime DateTime {
+            get;
+            set;
+        }
+
+        public virtual int TimeDiff {
+            get;
+            set;
+        }
+
+        public virtual string TimeZoneDescription {
+            get;
+            set;
+        }
+
+        public DateTimeAndTimeZone() {
+        }
+    }
+}

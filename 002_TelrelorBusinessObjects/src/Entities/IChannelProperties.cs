@@ -1,0 +1,18 @@
+namespace Telrelor.BusinessObjects.Entities {
+    public interface IChannelProperties {
+        System.UInt16 al_er_delay {
+            get;
+            set;
+        }
+
+        int enabled {
+            get;
+            set;
+        }
+
+        int ev_on {
+            get;
+            set;
+        }
+    }
+}

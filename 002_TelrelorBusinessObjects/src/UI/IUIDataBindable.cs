@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+namespace Telrelor.BusinessObjects.UI {
+    internal interface IUIDataBindable {
+        IEnumerable<DataPoint> DataPoints { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Telrelor.BusinessObjects.UI
+{
+    public class RectangleObject : BaseUIObject
+    {
+    }
+}
