@@ -134,7 +134,7 @@ namespace Telrelor.Scada.Replays
 
 			for (int i = 0; i < Convert.ToInt32(noLogs); i++)
 			{
-				IntPtr times_i_ptr = new IntPtr(timesPtr.ToInt32() + i * Marshal.SizeOf(typeof(time_et)));
+				IntPtr times_i_ptr = new IntPtr(timesPtr.ToInt64() + i * Marshal.SizeOf(typeof(time_et)));
 				times[i] = (time_et)Marshal.PtrToStructure(times_i_ptr, (typeof(time_et)));
 			}
 
@@ -166,13 +166,13 @@ namespace Telrelor.Scada.Replays
 			int cntChannels = CountChannels(channelsList);
 			for (int i = 0; i < Convert.ToInt32(noLogs) * cntChannels; i++)
 			{
-				IntPtr valuesPtr_i_ptr = new IntPtr(valuesPtr.ToInt32() + i * Marshal.SizeOf(typeof(fvalue_open_close)));
+				IntPtr valuesPtr_i_ptr = new IntPtr(valuesPtr.ToInt64() + i * Marshal.SizeOf(typeof(fvalue_open_close)));
 				values[i] = (fvalue_open_close)Marshal.PtrToStructure(valuesPtr_i_ptr, (typeof(fvalue_open_close)));
 			}
 
 			for (int i = 0; i < Convert.ToInt32(times.Length); i++)
 			{
-				IntPtr times_i_ptr = new IntPtr(timesPtr.ToInt32() + i * Marshal.SizeOf(typeof(time_et_open_close)));
+				IntPtr times_i_ptr = new IntPtr(timesPtr.ToInt64() + i * Marshal.SizeOf(typeof(time_et_open_close)));
 				times[i] = (time_et_open_close)Marshal.PtrToStructure(times_i_ptr, (typeof(time_et_open_close)));
 			}
 
