@@ -267,7 +267,7 @@ namespace Telrelor.Scada.Channels
                         config.chan.an.hs_low = BitConverter.ToSingle(result, offset + 64);
                         config.chan.an.sig_change = BitConverter.ToSingle(result, offset + 68);
 
-                        config.chan.an.al_hi_message = Encoding.UTF8.GetString(result, offset + 74, MSG_SIZE).Replace("\0", "");
+                        config.chan.an.al_hi_message = Encoding.UTF8.GetString(result, offset + 74, 97 - 74).Replace("\0", "");
                         config.chan.an.al_lo_message = Encoding.UTF8.GetString(result, offset + 97, MSG_SIZE).Replace("\0", "");
 
                         config.chan.an.al_hi_priority = (UInt16)(BitConverter.ToUInt16(result, offset + 72) % 256);
