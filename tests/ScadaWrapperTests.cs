@@ -191,21 +191,22 @@ namespace Telrelor.Tests
             Assert.Equal(3, Repl.GetReplicationNumberLoggers("."));
             Assert.Equal(Pad7, Repl.GetReplicationLoggerDir(".", 1));
 
+            string alpha = StubData.In("REPLICATION", "Europe", "UK", "NorthSea", "LOGGED_DATA", "Brent", "Alpha");
             float lat = 0, lon = 0;
-            Assert.True(Repl.GetReplicationPosition(".", Pad7, "", ref lat, ref lon));
-            Assert.Equal((31.95f, -102.08f), (lat, lon));
-            Assert.True(Repl.SetReplicationPosition(".", Pad7, "", 32.5f, -101f));
-            Repl.GetReplicationPosition(".", Pad7, "", ref lat, ref lon);
+            Assert.True(Repl.GetReplicationPosition(".", alpha, "", ref lat, ref lon));
+            Assert.Equal((61.05f, 1.72f), (lat, lon));
+            Assert.True(Repl.SetReplicationPosition(".", alpha, "", 32.5f, -101f));
+            Repl.GetReplicationPosition(".", alpha, "", ref lat, ref lon);
             Assert.Equal((32.5f, -101f), (lat, lon));
 
-            Assert.Equal(-1, Repl.GetReplicationUserLimit(".", Pad7, ""));
-            Assert.True(Repl.SetReplicationUserLimit(".", Pad7, "", 3));
-            Assert.Equal(3, Repl.GetReplicationUserLimit(".", Pad7, ""));
-            Repl.SetReplicationBccEmails(".", Pad7, "", "a@b.example");
-            Assert.Equal("a@b.example", Repl.GetReplicationBccEmails(".", Pad7, ""));
+            Assert.Equal(-1, Repl.GetReplicationUserLimit(".", alpha, ""));
+            Assert.True(Repl.SetReplicationUserLimit(".", alpha, "", 3));
+            Assert.Equal(3, Repl.GetReplicationUserLimit(".", alpha, ""));
+            Repl.SetReplicationBccEmails(".", alpha, "", "a@b.example");
+            Assert.Equal("a@b.example", Repl.GetReplicationBccEmails(".", alpha, ""));
             int w = 0, e = 0, wc = 0, ec = 0;
-            Repl.SetReplicationUserExpiryDetails(".", Pad7, "", 7, 30, 255, 65280);
-            Repl.GetReplicationUserExpiryDetails(".", Pad7, "", ref w, ref e, ref wc, ref ec);
+            Repl.SetReplicationUserExpiryDetails(".", alpha, "", 7, 30, 255, 65280);
+            Repl.GetReplicationUserExpiryDetails(".", alpha, "", ref w, ref e, ref wc, ref ec);
             Assert.Equal((7, 30, 255, 65280), (w, e, wc, ec));
 
             int status = 0;

@@ -116,15 +116,15 @@ namespace Telrelor.DataAccess.ScadaPro
             // Convert Analog specific SCADA Object to target BusinessObject
             if (config.IsAnalog)
             {
-                Mapper.CreateMap<AN_CONFIG, AnalogChannelProperties>();
-                config.Properties = Mapper.Map<AnalogChannelProperties>(chan_Conf.chan.an);
+                var mapper = new MapperConfiguration(cfg => cfg.CreateMap<AN_CONFIG, AnalogChannelProperties>()).CreateMapper();
+                config.Properties = mapper.Map<AnalogChannelProperties>(chan_Conf.chan.an);
                 config.Disabled = chan_Conf.chan.an.enabled == 0;
             }
             else
             {
                 // Convert Digital specific SCADA Object to target BusinessObject
-                Mapper.CreateMap<DIG_CONFIG, DigitalChannelProperties>();
-                config.Properties = Mapper.Map<DigitalChannelProperties>(chan_Conf.chan.dig);
+                var mapper = new MapperConfiguration(cfg => cfg.CreateMap<DIG_CONFIG, DigitalChannelProperties>()).CreateMapper();
+                config.Properties = mapper.Map<DigitalChannelProperties>(chan_Conf.chan.dig);
                 config.Disabled = chan_Conf.chan.dig.enabled == 0;
             }
 

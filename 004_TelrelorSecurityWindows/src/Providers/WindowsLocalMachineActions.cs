@@ -4,6 +4,7 @@ using System.Configuration.Provider;
 using System.DirectoryServices.AccountManagement;
 using System.Web;
 using System.Web.Security;
+using Telrelor.BusinessObjects.Security;
 using Telrelor.Security.Windows.AccountManagement;
 
 namespace Telrelor.Security.Windows.Providers

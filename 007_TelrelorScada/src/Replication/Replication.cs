@@ -241,6 +241,20 @@ namespace Telrelor.Scada.Replication
         }
 
         //*******************************************************************
+        //Method: GetProductName
+        //
+        //Parameters:	void
+        //
+        //Description: Gets the Product Name.  
+        //
+        //Return Value: Returns the product name.
+        //*******************************************************************
+        public static String GetProductName()
+        {
+            return Marshal.PtrToStringAnsi(Orc_Get_Product_Name());
+        }
+
+        //*******************************************************************
         //Method: IsReplicationProductInstalled
         //
         //Parameters:	void

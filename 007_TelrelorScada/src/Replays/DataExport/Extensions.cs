@@ -85,6 +85,7 @@ namespace Telrelor.Scada.Replays.DataExport
 			IntPtr ptr = Marshal.AllocHGlobal(size);
 			byte[] structBytes = new byte[size];
 
+			Marshal.Copy(structBytes, 0, ptr, size);
 			Marshal.StructureToPtr(config, ptr, true);
 			Marshal.Copy(ptr, structBytes, 0, size);
 			Marshal.FreeHGlobal(ptr);

@@ -1,0 +1,14 @@
+using System;
+
+namespace Telrelor.BusinessObjects.Logging
+{
+    /// <summary>
+    /// A log file could not be read
+    /// </summary>
+    public class LogFileException : Exception
+    {
+        public LogFileException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Telrelor.BusinessObjects.UI
+{
+    /// <summary>
+    /// Shows whether the dashboard is receiving live data
+    /// </summary>
+    public class DashboardLiveIndicator : BaseUIObject
+    {
+    }
+}
