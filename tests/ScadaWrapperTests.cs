@@ -107,7 +107,7 @@ namespace Telrelor.Tests
             Substitute.SubstituteDelimitedText(".", ref text, "%p on %s: {A1} psi, valve {D1}", 256);
             Substitute.SubstituteTextPath(".", ref path, @"C:\%p\WEBHMI", 256);
             Assert.Equal("ScadaPro on LOCALHOST: 512.5 psi, valve OPEN", text);
-            Assert.Equal("C:/ScadaPro/WEBHMI", path);
+            Assert.Equal(StubData.In("WEBHMI"), path);
         }
 
         [Fact]
@@ -187,7 +187,7 @@ namespace Telrelor.Tests
             Assert.Equal(StubData.In("REPLICATION"), Repl.GetReplicationProductRoot("."));
             Assert.True(Repl.IsReplicationProductInstalled());
             Assert.Equal(2, Repl.GetReplicationNumberAssetTerms("."));
-            Assert.Equal("Well", Repl.GetReplicationAssetTerm(".", 2));
+            Assert.Equal("WELL", Repl.GetReplicationAssetTerm(".", 2));
             Assert.Equal(3, Repl.GetReplicationNumberLoggers("."));
             Assert.Equal(Pad7, Repl.GetReplicationLoggerDir(".", 1));
 

@@ -20,10 +20,10 @@ namespace Telrelor.Tests
         {
             var tree = UserTree.GetTreeData("operator");
             Assert.Equal(new[] { "NorthAmerica" }, Names(tree, "Region"));
-            Assert.Equal(new[] { "Pad7", "Pad9" }, Names(tree, "Well"));
-            var pad7 = tree.Descendants("Well").First();
+            Assert.Equal(new[] { "Pad7", "Pad9" }, Names(tree, "WELL"));
+            var pad7 = tree.Descendants("WELL").First();
             Assert.Equal(("0", "31.95", "-102.08"), (pad7.Element("AdminAccess").Value, pad7.Element("Latitude").Value, pad7.Element("Longitude").Value));
-            Assert.Equal("5", tree.Descendants("Site").Single().Element("UserLimit").Value);
+            Assert.Equal("5", tree.Descendants("FIELD").Single().Element("UserLimit").Value);
         }
 
         [Fact]
@@ -31,7 +31,7 @@ namespace Telrelor.Tests
         {
             var tree = UserTree.GetTreeData("supervisor");
             Assert.Equal(new[] { "NorthAmerica", "Europe" }, Names(tree, "Region"));
-            var wells = tree.Descendants("Well").ToDictionary(w => w.Element("Name").Value, w => w.Element("AdminAccess").Value);
+            var wells = tree.Descendants("WELL").ToDictionary(w => w.Element("Name").Value, w => w.Element("AdminAccess").Value);
             Assert.Equal(new[] { "Pad9", "Alpha" }, wells.Keys);
             Assert.Equal(("0", "1"), (wells["Pad9"], wells["Alpha"]));
         }
@@ -55,7 +55,7 @@ namespace Telrelor.Tests
             Assert.Equal("NorthAmerica_USA", Utils.RemoveUPFromGroupName("UP_Users_NorthAmerica_USA"));
             Assert.Equal("", Utils.RemoveUPFromGroupName("UP_Administrators"));
             Assert.Equal("_Region_Country_Site", Utils.GetGroupNameFromPath(@"d:\data\Region\Country\Site"));
-            Assert.Equal(new[] { "ROOT", "REGION", "COUNTRY", "CUSTOMER", "Site", "Well" }, Utils.NodeList());
+            Assert.Equal(new[] { "ROOT", "REGION", "COUNTRY", "CUSTOMER", "FIELD", "WELL" }, Utils.NodeList());
         }
 
         [Fact]

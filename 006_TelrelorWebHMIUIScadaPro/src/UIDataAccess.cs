@@ -9,6 +9,7 @@ using System.Globalization;
 using Telrelor.Common;
 using Telrelor.DataAccess.ScadaPro;
 using Telrelor.BusinessObjects;
+using Telrelor.BusinessObjects.Configuration;
 using Telrelor.DataAccess.ScadaPro.SiteToOffice;
 using Telrelor.BusinessObjects.UI;
 using Telrelor.BusinessObjects.Entities;
@@ -282,12 +283,12 @@ namespace Telrelor.WebHMI.UI.ScadaPro
                     if (node.Attribute("class") != null)
                         uiObject.CssClass = node.Attribute("class").Value;
 
-                    uiObject.UITarget = UITargets.Dashboard;
+                    uiObject.UITarget = UITargets.Content;
                     dashboardUIObjects.Add(uiObject);
                     i++;
                 }
             }
-            ScadaProDashboard dashboard = new ScadaProDashboard(expiryDate: 1000, userName: UserName, locale: Locale);
+            ScadaProDashboard dashboard = new ScadaProDashboard(pollingTime: 1000, userName: UserName, locale: Locale);
             dashboard.ScalingMode = config.ScalingMode;
             // add the objects to the dashboard stating their target
             foreach (BaseUIObject uiObject in dashboardUIObjects)
@@ -621,27 +622,27 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             {
                 DataPoint channelObject = new DataPoint();
                 channelObject.DataSource = new Telrelor.BusinessObjects.Entities.DataSourceProperties();
-                channelObject.DataSource.IsServerUserDefined = node.Read("UserDefined", false);
-                channelObject.DataSource.Number = node.Read("SourceChannel", 0);
-                channelObject.DataSource.Prefix = node.Read("SourceName", "X");
-                channelObject.DataSource.Server = node.Read("ServerName", ".");
+                channelObject.DataSource.IsServerUserDefined = channel.Read("UserDefined", false);
+                channelObject.DataSource.Number = channel.Read("SourceChannel", 0);
+                channelObject.DataSource.Prefix = channel.Read("SourceName", "X");
+                channelObject.DataSource.Server = channel.Read("ServerName", ".");
 
                 channelObject.DisplayProperties = new DataDisplayProperties();
-                channelObject.DisplayProperties.AckAlarm = node.Read("ackAlarm", false);
-                channelObject.DisplayProperties.AlarmMessage = node.Read("alarmMsg", false);
-                channelObject.DisplayProperties.AlarmStatus = node.Read("alarmStatus", false);
-                channelObject.DisplayProperties.Description = node.Read("description", false);
-                channelObject.DisplayProperties.EngineeringNotation = node.Read("engineeringNotation", false);
-                channelObject.DisplayProperties.EventStatus = node.Read("eventStatus", false);
-                channelObject.DisplayProperties.Identifier = node.Read("identifier", true);
-                channelObject.DisplayProperties.SigChange = node.Read("sigChange", false);
-                channelObject.DisplayProperties.Tag = node.Read("tag", true);
-                channelObject.DisplayProperties.Units = node.Read("units", true);
-                channelObject.DisplayProperties.Value = node.Read("value", true);
-                channelObject.DisplayProperties.ValueEntry = node.Read("valueEntry", false);
-                channelObject.DisplayProperties.ValuePrecision = node.Read("precision", 2);
-                channelObject.DisplayProperties.ValueWidth = node.Read("width", 8);
-                channelObject.DisplayProperties.InPlaceEdit = node.Read("inPlaceEdit", false);
+                channelObject.DisplayProperties.AckAlarm = channel.Read("ackAlarm", false);
+                channelObject.DisplayProperties.AlarmMessage = channel.Read("alarmMsg", false);
+                channelObject.DisplayProperties.AlarmStatus = channel.Read("alarmStatus", false);
+                channelObject.DisplayProperties.Description = channel.Read("description", false);
+                channelObject.DisplayProperties.EngineeringNotation = channel.Read("engineeringNotation", false);
+                channelObject.DisplayProperties.EventStatus = channel.Read("eventStatus", false);
+                channelObject.DisplayProperties.Identifier = channel.Read("identifier", true);
+                channelObject.DisplayProperties.SigChange = channel.Read("sigChange", false);
+                channelObject.DisplayProperties.Tag = channel.Read("tag", true);
+                channelObject.DisplayProperties.Units = channel.Read("units", true);
+                channelObject.DisplayProperties.Value = channel.Read("value", true);
+                channelObject.DisplayProperties.ValueEntry = channel.Read("valueEntry", false);
+                channelObject.DisplayProperties.ValuePrecision = channel.Read("precision", 2);
+                channelObject.DisplayProperties.ValueWidth = channel.Read("width", 8);
+                channelObject.DisplayProperties.InPlaceEdit = channel.Read("inPlaceEdit", false);
 
                 channelObject.VisualProperties = new DataVisualProperties();
                 channelObject.VisualProperties.TextFont = new FontProperties();
@@ -699,7 +700,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
                 ShowTextLogs = false,
                 NumberOfVisibleTextLogs = 4
             };
-            trend.Orientation = trendOptionsNode.Read("bVertical", false) ? TrendOrientation.Right : TrendOrientation.Left;
+            trend.Orientation = trendOptionsNode.Read("bVertical", false) ? TrendOrientation.Vertical : TrendOrientation.Horizontal;
             if (trend.IsChannelBased)
             {
                 trend.ChannelBasedOptions = new ChannelBasedOptions

@@ -29,14 +29,27 @@ static const char *data_dir(void)
 	return d && *d ? d : "stubs/data";
 }
 
-/* Windows paths from the callers: backslashes become slashes */
+static int setting(const char *key, char *val, size_t size);
+
+/* Windows paths from the callers: backslashes become slashes, and the product's own folder on any
+ * drive (X:\<product_name>) is the data folder */
 static void norm(char *dst, const char *src)
 {
+	char product[128] = "ScadaPro", tmp[PATHLEN];
 	snprintf(dst, PATHLEN, "%s", src ? src : "");
 	for (char *p = dst; *p; p++)
 		if (*p == '\\') *p = '/';
-	size_t n = strlen(dst);
+	size_t n = strlen(dst), pl;
 	while (n > 1 && dst[n - 1] == '/') dst[--n] = 0;
+	if (isalpha((unsigned char)dst[0]) && dst[1] == ':' && dst[2] == '/') {
+		setting("product_name", product, sizeof product);
+		pl = strlen(product);
+		if (!strncasecmp(dst + 3, product, pl) && (dst[3 + pl] == '/' || !dst[3 + pl]))
+			snprintf(tmp, sizeof tmp, "%s%s", data_dir(), dst + 3 + pl);
+		else
+			snprintf(tmp, sizeof tmp, "%s", dst + 2);
+		snprintf(dst, PATHLEN, "%s", tmp);
+	}
 }
 
 static int is_dir(const char *p)

@@ -512,7 +512,7 @@ namespace Telrelor.BusinessObjects.UI
         {
             int height = this.Height - this.Margins.Height;
 
-            foreach (var o in dashboard.UIObjects)
+            foreach (var o in dashboard.UIObjects.Select(u => (BaseUIObject)u.Clone()))
             {
                 o.UITarget = target;
                 o.position.Y += height;

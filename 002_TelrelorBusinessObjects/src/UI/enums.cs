@@ -55,7 +55,8 @@ namespace Telrelor.BusinessObjects.UI {
 	public enum NavigationType {
 		OpenDashboard,
 		RunCommand,
-		OpenAndRun
+		OpenAndRun,
+		Logout
 	}
 
 	public enum StatisticalProcessControl {
