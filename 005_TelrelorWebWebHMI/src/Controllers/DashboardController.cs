@@ -3,6 +3,7 @@ namespace Telrelor.Web.WebHMI.Controllers
     using BusinessObjects;
     using BusinessObjects.DataAccess;
     using BusinessObjects.Entities;
+    using BusinessObjects.Logging;
     using BusinessObjects.UI;
 
     using Telrelor.Web.WebHMI.Logic;
@@ -445,7 +446,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             var result = ((isOHLC)
                              ? trendData.ChannelValues.Select(channels => channels.Value.Select(ohlc => new double?[] { Converters.ToUnixTimestampMiliseconds(ohlc.OpenTime), Converters.ToNullableDouble(ohlc.Open), Converters.ToNullableDouble(ohlc.High), Converters.ToNullableDouble(ohlc.Low), Converters.ToNullableDouble(ohlc.Close) }).ToArray()).ToArray()
-                             : trendData.ChannelValues.Select(channels => channels.Value.SelectMany(ohlc => new[] { new[] { new double?(Converters.ToUnixTimestampMiliseconds(ohlc.OpenTime)), Converters.ToNullableDouble(ohlc.Open) }, new[] { new double?(Converters.ToUnixTimestampMiliseconds(ohlc.OpenTime)), Converters.ToNullableDouble(ohlc.High) }, new[] { new double?(Converters.ToUnixTimestampMiliseconds(ohlc.OpenTime)), Converters.ToNullableDouble(ohlc.Low) }, new[] { new double?(Converters.ToUnixTimestampMiliseconds(ohlc.OpenTime)), Converters.ToNullableDouble(ohlc.Close) } }, (i) => { return i; }).ToArray()).ToArray());
+                             : trendData.ChannelValues.Select(channels => channels.Value.SelectMany(ohlc => new[] { new[] { new double?(Converters.ToUnixTimestampMiliseconds(ohlc.OpenTime)), Converters.ToNullableDouble(ohlc.Open) }, new[] { new double?(Converters.ToUnixTimestampMiliseconds(ohlc.OpenTime)), Converters.ToNullableDouble(ohlc.High) }, new[] { new double?(Converters.ToUnixTimestampMiliseconds(ohlc.OpenTime)), Converters.ToNullableDouble(ohlc.Low) }, new[] { new double?(Converters.ToUnixTimestampMiliseconds(ohlc.OpenTime)), Converters.ToNullableDouble(ohlc.Close) } }).ToArray()).ToArray());
 
             var jsonDatacontent = new
             {

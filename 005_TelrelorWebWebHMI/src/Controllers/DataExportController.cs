@@ -49,12 +49,12 @@ namespace Telrelor.Web.WebHMI.Controllers
             try
             {
                 LogDataAccess da = new LogDataAccess(trend.DataSource);
-                content.exportSettings.Source.ExportChannelSelection = ExportSelection.Selected;
+                content.exportSettings.Source.ExportChannelSelection = ExportSelection.SelectedChannels;
                 string fileIn = da.GenerateExportData(content.exportSettings);
 
                 string downloadName = content.exportSettings.Destination.FileName + "." + content.exportSettings.Destination.FileType.ToString();
                 bool compress = content.exportSettings.Destination.UseZipArchive || 
-                                (content.exportSettings.Destination.FileType == FileTypes.XLSX && content.exportSettings.Destination.MultipleExcelFiles);
+                                (content.exportSettings.Destination.FileType == FileTypes.xls && content.exportSettings.Destination.MultipleExcelFiles);
 
                 return new FileResult(fileIn, downloadName, compress);
             }
@@ -86,7 +86,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
                 string downloadName = content.exportSettings.Destination.FileName + "." + content.exportSettings.Destination.FileType.ToString();
                 bool compress = content.exportSettings.Destination.UseZipArchive ||
-                                (content.exportSettings.Destination.FileType == FileTypes.XLSX && content.exportSettings.Destination.MultipleExcelFiles);
+                                (content.exportSettings.Destination.FileType == FileTypes.xls && content.exportSettings.Destination.MultipleExcelFiles);
 
                 return new FileResult(fileIn, downloadName, compress);
             }

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Telrelor.Web.WebHMI.MvcApplication" Language="C#" %>
