@@ -11,13 +11,21 @@ namespace Telrelor.Tests
     /// </summary>
     public static class StubData
     {
-        static readonly Lazy<string> folder = new Lazy<string>(() =>
+        public static readonly string Repository = FindRepository();
+
+        static string FindRepository()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(System.IO.Path.Combine(dir, "stubs", "data")))
             {
                 dir = System.IO.Path.GetDirectoryName(dir);
             }
+            return dir;
+        }
+
+        static readonly Lazy<string> folder = new Lazy<string>(() =>
+        {
+            string dir = Repository;
             string copy = Path.Combine(System.IO.Path.GetTempPath(), "telrelor-tests-" + Guid.NewGuid().ToString("N"));
             Copy(System.IO.Path.Combine(dir, "stubs", "data"), copy);
             Environment.SetEnvironmentVariable("SCADA_STUB_DATA", copy);
@@ -28,7 +36,7 @@ namespace Telrelor.Tests
 
         public static string In(params string[] parts) => System.IO.Path.Combine(Folder, System.IO.Path.Combine(parts));
 
-        static void Copy(string from, string to)
+        public static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from))

@@ -17,6 +17,9 @@ namespace Telrelor.Web.WebHMI
     {
         protected void Application_Start()
         {
+            System.IO.Directory.CreateDirectory(Server.MapPath("~/App_Data"));
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Server.MapPath("~/App_Data/webhmi.log")));
+            System.Diagnostics.Trace.AutoFlush = true;
             GlobalConfiguration.Configure(config =>
             {
                 config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{action}");
