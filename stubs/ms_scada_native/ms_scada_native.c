@@ -30,19 +30,26 @@ static const char *data_dir(void)
 }
 
 static int setting(const char *key, char *val, size_t size);
+char *GetDir(const char *server, const char *name);
 
-/* Windows paths from the callers: backslashes become slashes, and the product's own folder on any
- * drive (X:\<product_name>) is the data folder */
+/* Windows paths from the callers: the path tokens are substituted, backslashes become slashes, and
+ * the product's own folder on any drive (X:\<product_name>) is the data folder */
 static void norm(char *dst, const char *src)
 {
 	char product[128] = "ScadaPro", tmp[PATHLEN];
-	snprintf(dst, PATHLEN, "%s", src ? src : "");
-	for (char *p = dst; *p; p++)
-		if (*p == '\\') *p = '/';
+	size_t o = 0;
+	setting("product_name", product, sizeof product);
+	/* the product's path tokens: %p the product name, %s the local server */
+	for (const char *p = src ? src : ""; *p && o < PATHLEN - 130; p++) {
+		if (*p == '%' && (p[1] == 'p' || p[1] == 's')) {
+			o += (size_t)snprintf(dst + o, PATHLEN - o, "%s", p[1] == 'p' ? product : "LOCALHOST");
+			p++;
+		} else dst[o++] = *p == '\\' ? '/' : *p;
+	}
+	dst[o] = 0;
 	size_t n = strlen(dst), pl;
 	while (n > 1 && dst[n - 1] == '/') dst[--n] = 0;
 	if (isalpha((unsigned char)dst[0]) && dst[1] == ':' && dst[2] == '/') {
-		setting("product_name", product, sizeof product);
 		pl = strlen(product);
 		if (!strncasecmp(dst + 3, product, pl) && (dst[3 + pl] == '/' || !dst[3 + pl]))
 			snprintf(tmp, sizeof tmp, "%s%s", data_dir(), dst + 3 + pl);
@@ -666,7 +673,8 @@ static int load_log(const char *server, log_t *l)
 	char file[PATHLEN + 16], line[8192];
 	int cap = 0;
 	memset(l, 0, sizeof *l);
-	norm(l->dir, server);
+	/* the local server (no path) stands for its own current log */
+	norm(l->dir, !server || !*server || !strcmp(server, ".") || !strcasecmp(server, "LOCALHOST") ? GetDir(".", "ORC_LOGGED_DATA") : server);
 	snprintf(file, sizeof file, "%s/data.csv", l->dir);
 	FILE *f = fopen(file, "r");
 	if (!f) return 0;
