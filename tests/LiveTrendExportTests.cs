@@ -71,6 +71,19 @@ namespace Telrelor.Tests
             Assert.StartsWith("{\"ChannelData\":[[[1796083200000,500,502.66000366210938,500,502.66000366210938],", data);
             Assert.Contains("\"TextEntries\":[{\"Time\":\"01/12/2026 00:10:00\",\"Message\":\"Operator started pump\"}", data);
             Assert.Contains("\"EventsInfo\":[{\"minTime\":1796083800000,\"totalLabels\":1,\"message\":\"\\u003cspan class=\\u0027event-entry\\u0027\\u003e00:10:00 - Operator started pump", data);
+            SiteHost.Send("POST", "/Dashboard/GetTrendData", Trend + "&unixStartTimeInMs=1796083200000&unixEndTimeInMs=1796094600000&noOfSamples=32&textLogsGroupSize=4&isOHLC=true");
+            string log = StubData.In("LOGGED_DATA", "data.csv"), logged = File.ReadAllText(log);
+            try
+            {
+                File.AppendAllText(log, "1796094300,555.5,60,1290,1\n");
+                var live = PollUntil(page, "trendLiveData");
+                Assert.Contains("\"Method\":\"trendLiveData\",\"Args\":[{\"TrendObject1\":{\"A1\":[[", live);
+                Assert.Contains("[1796094300000.0,555.5,555.5,555.5,555.5]]}}]", live);
+            }
+            finally
+            {
+                File.WriteAllText(log, logged);
+            }
             var line = SiteHost.Send("POST", "/Dashboard/GetTrendData", Trend + "&unixStartTimeInMs=1796083200000&unixEndTimeInMs=1796086800000&noOfSamples=32&textLogsGroupSize=0&isOHLC=false").Body;
             Assert.StartsWith("{\"ChannelData\":[[[1796083200000,500],[1796083200000,502.66000366210938],[1796083200000,500],", line);
         }
