@@ -47,19 +47,25 @@ namespace Telrelor.Tests
 
         public string LogFile => HttpRuntime.AppDomainAppPath + "App_Data/webhmi.log";
 
+        /// <summary>
+        /// The session cookie that the last answer set; sent with the next requests
+        /// </summary>
+        static string cookie;
+
         public static (int Status, string Body, string Location) Send(string method, string path, string body = null, string contentType = "application/x-www-form-urlencoded", string user = "operator:Operator1!", bool sto = false)
         {
-            var result = (sto ? StoSite : Site).Process(method, path, body, contentType, user);
+            var result = (sto ? StoSite : Site).Process(method, path, body, contentType, user, cookie);
+            cookie = (string)result[3] ?? cookie;
             return ((int)result[0], (string)result[1], (string)result[2]);
         }
 
-        public object[] Process(string method, string path, string body, string contentType, string user)
+        public object[] Process(string method, string path, string body, string contentType, string user, string cookie)
         {
             var output = new StringWriter();
-            var request = new Request(method, path, body, contentType, user, output);
+            var request = new Request(method, path, body, contentType, user, output) { Cookie = cookie };
             HttpRuntime.ProcessRequest(request);
             request.Done.WaitOne(TimeSpan.FromSeconds(30));
-            return new object[] { request.Status, output.ToString(), request.Location };
+            return new object[] { request.Status, output.ToString(), request.Location, request.SetCookie };
         }
 
         class Request : SimpleWorkerRequest
@@ -67,7 +73,7 @@ namespace Telrelor.Tests
             readonly string method, body, contentType, user, path, query;
             readonly TextWriter output;
             public int Status = 200;
-            public string Location;
+            public string Location, Cookie, SetCookie;
             public readonly System.Threading.ManualResetEvent Done = new System.Threading.ManualResetEvent(false);
 
             public Request(string method, string path, string body, string contentType, string user, TextWriter output)
@@ -97,6 +103,12 @@ namespace Telrelor.Tests
             public override void SendKnownResponseHeader(int index, string value)
             {
                 if (index == HeaderLocation) Location = value;
+                if (index == HeaderSetCookie) SetCookie = value.Split(';')[0];
+            }
+
+            public override void SendUnknownResponseHeader(string name, string value)
+            {
+                if (name == "Set-Cookie") SetCookie = value.Split(';')[0];
             }
 
             public override string GetKnownRequestHeader(int index)
@@ -105,6 +117,7 @@ namespace Telrelor.Tests
                 {
                     case HeaderContentType: return method == "POST" ? contentType : null;
                     case HeaderContentLength: return method == "POST" ? Encoding.UTF8.GetByteCount(body).ToString() : null;
+                    case HeaderCookie: return Cookie;
                     case HeaderAuthorization: return user == null ? null : "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user));
                     default: return base.GetKnownRequestHeader(index);
                 }

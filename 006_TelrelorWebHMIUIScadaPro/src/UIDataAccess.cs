@@ -1423,7 +1423,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             treeNode.Type = treeXML.Name.LocalName;
             treeNode.Name = treeXML.Read("Name", "<Not Defined>");
             treeNode.Path = treeXML.Read("Path", "<Not Defined>");
-            treeNode.AccessLevel = treeXML.Read("AccessLevel", 0);
+            treeNode.AccessLevel = treeXML.Read("AdminAccess", 0);
             treeNode.Latitude = treeXML.Read("Latitude", decimal.Zero);
             treeNode.Longitude = treeXML.Read("Longitude", decimal.Zero);
             treeNode.UserLimit = treeXML.Read<int?>("UserLimit", null);
