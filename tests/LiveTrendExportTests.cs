@@ -57,6 +57,17 @@ namespace Telrelor.Tests
         }
 
         [Fact]
+        public void ADashboardThatNoPageShowsStopsSending()
+        {
+            string page = Open("spare", Supervisor);
+            Assert.Contains("updateValues", PollUntil(page, "updateValues"));
+            SiteHost.Site.Disconnect(page);
+            SiteHost.Send("GET", "/signalr/poll?connectionId=" + page);
+            Thread.Sleep(2500);
+            Assert.Equal("[]", SiteHost.Send("GET", "/signalr/poll?connectionId=" + page).Body);
+        }
+
+        [Fact]
         public void TrendConfigRangeAndDataComeFromTheLog()
         {
             string page = Open("trend");

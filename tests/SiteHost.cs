@@ -48,6 +48,14 @@ namespace Telrelor.Tests
         public string LogFile => HttpRuntime.AppDomainAppPath + "App_Data/webhmi.log";
 
         /// <summary>
+        /// The page of the connection went away (as the SignalR stand-in says when it stops asking)
+        /// </summary>
+        public void Disconnect(string connectionId)
+        {
+            new Telrelor.Web.WebHMI.Hubs.DashboardHub { Context = new Microsoft.AspNet.SignalR.HubCallerContext(connectionId) }.OnDisconnected(false).Wait();
+        }
+
+        /// <summary>
         /// The session cookie that the last answer set; sent with the next requests
         /// </summary>
         static string cookie;
