@@ -7,6 +7,7 @@
  * Subscriber logger keys are a licence facility of the product: this stand-in always refuses them.
  */
 #include <ctype.h>
+#include <pthread.h>
 #include <dirent.h>
 #include <math.h>
 #include <stddef.h>
@@ -156,6 +157,13 @@ typedef struct {
 static chan_t chans[MAXCH];
 static int nchans;
 static time_t chans_time;
+
+/* the channel table is shared: a caller holds the lock from loading it until it returns (the
+ * dashboards' timers call from their own threads) */
+static pthread_mutex_t chans_lock = PTHREAD_MUTEX_INITIALIZER;
+static int lock_channels(void) { pthread_mutex_lock(&chans_lock); return 1; }
+static void unlock_channels(int *locked) { pthread_mutex_unlock(&chans_lock); }
+#define USE_CHANNELS(server) int channels_locked __attribute__((cleanup(unlock_channels))) = lock_channels(); load_channels(server)
 
 static void chan_file(const char *server, char *file)
 {
@@ -318,7 +326,7 @@ static void values_cb(const char *prefix, int no, int is_prefix, void *ctx)
 int MSGetChannelValues(const char *host, const char *args, unsigned char *result)
 {
 	wbuf w = { result, 2 };
-	load_channels(host);
+	USE_CHANNELS(host);
 	result[0] = '1';
 	walk_channels(args, values_cb, &w);
 	return 1;
@@ -371,7 +379,7 @@ static void configs_cb(const char *prefix, int no, int is_prefix, void *ctx)
 int MSGetChannelConfigs(const char *host, const char *args, unsigned char *result)
 {
 	wbuf w = { result, 2 };
-	load_channels(host);
+	USE_CHANNELS(host);
 	result[0] = '1';
 	walk_channels(args, configs_cb, &w);
 	return 1;
@@ -379,7 +387,7 @@ int MSGetChannelConfigs(const char *host, const char *args, unsigned char *resul
 
 int MSGetSources(const char *host, char *result)
 {
-	load_channels(host);
+	USE_CHANNELS(host);
 	result[0] = 0;
 	for (int i = 0; i < nchans; i++) {
 		char key[12];
@@ -428,7 +436,7 @@ typedef struct {
 int rem_read_an(const char *server, const char *prefix, int first, int last, float *values)
 {
 	int n = 0;
-	load_channels(server);
+	USE_CHANNELS(server);
 	for (int no = first; no <= last; no++, n++) {
 		chan_t *c = find_chan(prefix, no);
 		values[n] = c && !c->error ? c->value : NAN;
@@ -439,7 +447,7 @@ int rem_read_an(const char *server, const char *prefix, int first, int last, flo
 int rem_read_stat(const char *server, const char *prefix, int first, int last, D_STATUS *st)
 {
 	int n = 0;
-	load_channels(server);
+	USE_CHANNELS(server);
 	for (int no = first; no <= last; no++, n++) {
 		uint16_t b = status_bits(find_chan(prefix, no));
 		D_STATUS s = { b >> 7 & 1, b >> 5 & 1, b & 1, 0, 0, b >> 1 & 1, b >> 1 & 1, b >> 6 & 1 };
@@ -451,7 +459,7 @@ int rem_read_stat(const char *server, const char *prefix, int first, int last, D
 int rem_read_config(const char *server, const char *prefix, int first, int last, CHAN_CONFIG *conf)
 {
 	int n = 0;
-	load_channels(server);
+	USE_CHANNELS(server);
 	for (int no = first; no <= last; no++, n++) {
 		chan_t *c = find_chan(prefix, no);
 		CHAN_CONFIG *o = &conf[n];
@@ -485,7 +493,7 @@ int rem_read_config(const char *server, const char *prefix, int first, int last,
 int rem_write_an(const char *server, const char *prefix, int first, int last, float *values)
 {
 	int n = 0;
-	load_channels(server);
+	USE_CHANNELS(server);
 	for (int no = first; no <= last; no++, n++) {
 		chan_t *c = find_chan(prefix, no);
 		if (!c || c->dig) return 0;
@@ -498,7 +506,7 @@ int rem_write_an(const char *server, const char *prefix, int first, int last, fl
 int rem_write_dig(const char *server, const char *prefix, int first, int last, D_STATUS *st)
 {
 	int n = 0;
-	load_channels(server);
+	USE_CHANNELS(server);
 	for (int no = first; no <= last; no++, n++) {
 		chan_t *c = find_chan(prefix, no);
 		if (!c || !c->dig) return 0;
@@ -511,7 +519,7 @@ int rem_write_dig(const char *server, const char *prefix, int first, int last, D
 int rem_write_config(const char *server, const char *prefix, int first, int last, CHAN_CONFIG *conf)
 {
 	int n = 0;
-	load_channels(server);
+	USE_CHANNELS(server);
 	for (int no = first; no <= last; no++, n++) {
 		chan_t *c = find_chan(prefix, no);
 		CHAN_CONFIG *i = &conf[n];
@@ -618,6 +626,7 @@ static void substitute(const char *server, char *dst, const char *src, int size,
 	char product[128] = "ScadaPro", out[8192] = "";
 	size_t o = 0;
 	setting("product_name", product, sizeof product);
+	int channels_locked __attribute__((cleanup(unlock_channels))) = lock_channels();
 	if (delimited) load_channels(server);
 	for (const char *p = src ? src : ""; *p && o < sizeof out - 64; p++) {
 		char piece[128] = "";
@@ -1249,6 +1258,7 @@ int Generate_Export_File(const char *mecFile, const char *logPath)
 	if (cfg.header_on == 2) fprintf(out, "%.2049s%s", cfg.title, eol);
 	if (cfg.replay_type & 0x10) {
 		if (cfg.datetime_cols) fprintf(out, "Date/Time%s", sep);
+		int channels_locked __attribute__((cleanup(unlock_channels))) = lock_channels();
 		if (cfg.replay_type & 0x20) load_channels(".");
 		for (int c = 0; c < s.n; c++) {
 			const char *name = s.cols[c] >= 0 ? l.names[s.cols[c]] : "?";
