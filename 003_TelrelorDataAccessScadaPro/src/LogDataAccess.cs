@@ -39,7 +39,10 @@ namespace Telrelor.DataAccess.ScadaPro
             return ReadInfo(connectionID, null, null);
         }
 
-        private LogFileInfo ReadInfo(int connectionID, LogTime start, LogTime end)
+        /// <summary>
+        /// The log's first/last times (those not given), its number of logs and text size between them, and its live flag
+        /// </summary>
+        private LogFileInfo ReadCounts(int connectionID, LogTime start, LogTime end)
         {
             var startTime = start == null ? new Common.time_et() : Converters.TimeEt(start);
             var stopTime = end == null ? new Common.time_et() : Converters.TimeEt(end);
@@ -49,25 +52,22 @@ namespace Telrelor.DataAccess.ScadaPro
             {
                 throw new LogFileException(string.Format("Failed to read the information of the log '{0}'", logFilePath));
             }
+            return new LogFileInfo { StartTime = startTime.Time(), EndTime = stopTime.Time(), LastUpdate = stopTime.Time(), NoOfDataEntries = logs, LogTextEntriesSize = textSize, IsLive = live };
+        }
 
+        private LogFileInfo ReadInfo(int connectionID, LogTime start, LogTime end)
+        {
+            var info = ReadCounts(connectionID, start, end);
             string header = "";
             uint headerSize = 4096;
             Store.StoreGetTextSection(connectionID, logFilePath, "header", ref header, ref headerSize);
             float latitude = 0, longitude = 0;
             Replication.GetReplicationPosition(".", logFilePath, "", ref latitude, ref longitude);
 
-            return new LogFileInfo
-            {
-                StartTime = startTime.Time(),
-                EndTime = stopTime.Time(),
-                LastUpdate = stopTime.Time(),
-                NoOfDataEntries = logs,
-                LogTextEntriesSize = textSize,
-                IsLive = live,
-                Header = header.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList(),
-                Latitude = latitude,
-                Longitude = longitude
-            };
+            info.Header = header.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            info.Latitude = latitude;
+            info.Longitude = longitude;
+            return info;
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Telrelor.DataAccess.ScadaPro
         public LogDataResults<Dictionary<LogTime, float>> GetChannelValues(int connectionId, IEnumerable<DataSourceProperties> requestCollection, LogTime start, LogTime end)
         {
             var channels = requestCollection.ToList();
-            var info = ReadInfo(connectionId, start, end);
+            var info = ReadCounts(connectionId, start, end);
             var startTime = Converters.TimeEt(start);
             var stopTime = Converters.TimeEt(end);
             uint noLogs = (uint)info.NoOfDataEntries, textSize = (uint)info.LogTextEntriesSize;
@@ -119,7 +119,7 @@ namespace Telrelor.DataAccess.ScadaPro
         public LogDataResults<IEnumerable<OHLCValue>> GetFilterredChannelValues(int connectionId, IEnumerable<DataSourceProperties> requestCollection, LogTime start, LogTime end, uint noOfSamples, bool getLogTextEntries)
         {
             var channels = requestCollection.ToList();
-            var info = ReadInfo(connectionId, start, end);
+            var info = ReadCounts(connectionId, start, end);
             var startTime = Converters.TimeEt(start);
             var stopTime = Converters.TimeEt(end);
             uint samples = Math.Max(noOfSamples, 1), noLogs = samples, textSize = (uint)info.LogTextEntriesSize;
