@@ -388,7 +388,7 @@ namespace Telrelor.Scada.Channels
         private static extern int rem_read_an
             ([MarshalAs(UnmanagedType.LPStr)] string server,[MarshalAs(UnmanagedType.LPStr)] string prefix,
             [MarshalAs(UnmanagedType.U4)] int first, [MarshalAs(UnmanagedType.U4)] int last,
-            [In][Out][MarshalAs(UnmanagedType.LPArray)]  ref float[] lpValues);
+            [In][Out][MarshalAs(UnmanagedType.LPArray)]  float[] lpValues);
 
         public static int RemReadAn(string server, string prefix, int first, int last, ref float values)
         {
@@ -397,7 +397,7 @@ namespace Telrelor.Scada.Channels
 
         public static int RemReadAn(string server, string prefix, int first, int last, ref float[] values)
         {
-            return rem_read_an(server, prefix, first, last, ref values);
+            return rem_read_an(server, prefix, first, last, values);
         }
         
 
@@ -409,7 +409,7 @@ namespace Telrelor.Scada.Channels
         private static extern int rem_read_stat
             ([MarshalAs(UnmanagedType.LPStr)] string server,[MarshalAs(UnmanagedType.LPStr)] string prefix,
             [MarshalAs(UnmanagedType.U4)] Int32 first, [MarshalAs(UnmanagedType.U4)] Int32 last,
-            [In][Out][MarshalAs(UnmanagedType.LPArray)] ref D_STATUS[] vb_dig);
+            [In][Out][MarshalAs(UnmanagedType.LPArray)] D_STATUS[] vb_dig);
 
         [DllImport(@"ms_scada_native.dll", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         private static extern int rem_read_stat
@@ -424,7 +424,7 @@ namespace Telrelor.Scada.Channels
 
         public static int RemReadStat(string server, string prefix, int first, int last, ref D_STATUS[] status)
         {
-            return rem_read_stat(server, prefix, first, last, ref status);
+            return rem_read_stat(server, prefix, first, last, status);
         }
 
 
@@ -436,7 +436,7 @@ namespace Telrelor.Scada.Channels
         private static extern Int32 rem_read_config
             ([MarshalAs(UnmanagedType.LPStr)] string server, [MarshalAs(UnmanagedType.LPStr)] string prefix,
             [MarshalAs(UnmanagedType.U4)] Int32 first, [MarshalAs(UnmanagedType.U4)] Int32 last,
-            [In][Out][MarshalAs(UnmanagedType.LPArray)]  ref CHAN_CONFIG[] vb_bconf);
+            [In][Out][MarshalAs(UnmanagedType.LPArray)]  CHAN_CONFIG[] vb_bconf);
 
         [DllImport(@"ms_scada_native.dll", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         private static extern Int32 rem_read_config(
@@ -451,7 +451,7 @@ namespace Telrelor.Scada.Channels
 
         public static int RemReadConfig(string server, string prefix, int first, int last, ref CHAN_CONFIG[] conf)
         {
-            return rem_read_config(server, prefix, first, last, ref conf);
+            return rem_read_config(server, prefix, first, last, conf);
         }
 
         #endregion
@@ -462,7 +462,7 @@ namespace Telrelor.Scada.Channels
         private static extern int rem_write_an
             ([MarshalAs(UnmanagedType.LPStr)] string server ,[MarshalAs(UnmanagedType.LPStr)] string prefix,
             [MarshalAs(UnmanagedType.U4)] int first, [MarshalAs(UnmanagedType.U4)] int last,
-            [In][Out][MarshalAs(UnmanagedType.LPArray)] ref float[] values);
+            [In][Out][MarshalAs(UnmanagedType.LPArray)] float[] values);
 
         [DllImport(@"ms_scada_native.dll", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         private static extern int rem_write_an
@@ -477,7 +477,7 @@ namespace Telrelor.Scada.Channels
 
         public static int RemWriteAn(string server, string prefix, int first, int last, ref float[] values)
         {
-            return rem_write_an(server, prefix, first, last, ref values);
+            return rem_write_an(server, prefix, first, last, values);
         }
 
         #endregion
@@ -488,7 +488,7 @@ namespace Telrelor.Scada.Channels
         private static extern int rem_write_dig
             ([MarshalAs(UnmanagedType.LPStr)] string server, [MarshalAs(UnmanagedType.LPStr)] string prefix,
             [MarshalAs(UnmanagedType.U4)] int first, [MarshalAs(UnmanagedType.U4)] int last,
-            [In][Out][MarshalAs(UnmanagedType.LPArray)] ref D_STATUS[] vb_stat);
+            [In][Out][MarshalAs(UnmanagedType.LPArray)] D_STATUS[] vb_stat);
 
         [DllImport(@"ms_scada_native.dll", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         private static extern int rem_write_dig
@@ -503,7 +503,7 @@ namespace Telrelor.Scada.Channels
 
         public static int RemWriteDig(string server, string prefix, int first, int last, ref D_STATUS[] status)
         {
-            return rem_write_dig(server, prefix, first, last, ref status);
+            return rem_write_dig(server, prefix, first, last, status);
         }
 
         #endregion
@@ -514,7 +514,7 @@ namespace Telrelor.Scada.Channels
         private static extern int rem_write_config
             ([MarshalAs(UnmanagedType.LPStr)] string server, [MarshalAs(UnmanagedType.LPStr)] string prefix,
             [MarshalAs(UnmanagedType.U4)] int first, [MarshalAs(UnmanagedType.U4)] int last,
-            [In][Out][MarshalAs(UnmanagedType.LPArray)] ref CHAN_CONFIG[] vb_conf);
+            [In][Out][MarshalAs(UnmanagedType.LPArray)] CHAN_CONFIG[] vb_conf);
 
         [DllImport(@"ms_scada_native.dll", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         private static extern int rem_write_config
@@ -529,7 +529,7 @@ namespace Telrelor.Scada.Channels
 
         public static int RemWriteConfig(string server, string prefix, int first, int last, ref CHAN_CONFIG[] conf)
         {
-            return rem_write_config(server, prefix, first, last, ref conf);
+            return rem_write_config(server, prefix, first, last, conf);
         }
 
         #endregion
