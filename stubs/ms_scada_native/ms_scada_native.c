@@ -235,7 +235,7 @@ static void load_channels(const char *server)
 
 static void opt(FILE *f, int has, float v)
 {
-	if (has) fprintf(f, "|%g", v); else fprintf(f, "|");
+	if (has) fprintf(f, "|%.9g", v); else fprintf(f, "|");
 }
 
 static void save_channels(const char *server)
@@ -251,7 +251,7 @@ static void save_channels(const char *server)
 			if (c->alarm_state >= 0) fprintf(f, "%d", c->alarm_state);
 			fprintf(f, "|%d|%s\n", c->error, c->himsg);
 		} else {
-			fprintf(f, "%s|%d|an|%s|%s|%s|%g", c->prefix, c->no, c->tag, c->desc, c->units, c->value);
+			fprintf(f, "%s|%d|an|%s|%s|%s|%.9g", c->prefix, c->no, c->tag, c->desc, c->units, c->value);
 			opt(f, c->has_al_lo, c->al_lo); opt(f, c->has_al_hi, c->al_hi);
 			opt(f, c->has_wn_lo, c->wn_lo); opt(f, c->has_wn_hi, c->wn_hi);
 			fprintf(f, "|%d|%s|%s\n", c->error, c->himsg, c->lomsg);
