@@ -175,10 +175,7 @@ namespace Telrelor.DataAccess.ScadaPro
         /// <returns>the path of the exported file</returns>
         public string GenerateExportData(Settings settings)
         {
-            var exportSettings = ExportMapper.Map<DataExportSettings>(settings);
-            exportSettings.Destination.TemporaryFilePath = Path.Combine(Path.GetTempPath(),
-                Guid.NewGuid().ToString("N") + "." + settings.Destination.FileType.ToString().ToLower());
-            return Store.ExportData(exportSettings, logFilePath);
+            return Store.ExportData(ExportMapper.Map<DataExportSettings>(settings), logFilePath);
         }
 
         private static readonly IMapper ExportMapper = new MapperConfiguration(cfg => { cfg.CreateMissingTypeMaps = true; cfg.ValidateInlineMaps = false; }).CreateMapper();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Telrelor.Scada.Replays.DataExport
 {
@@ -136,9 +137,15 @@ namespace Telrelor.Scada.Replays.DataExport
         public string Template { get; set; }
 
         /// <summary>
-        /// The file that the exporter writes
+        /// The file that the exporter writes: unless one is set, a new file in the temp folder named for the file type
         /// </summary>
-        public string TemporaryFilePath { get; set; }
+        public string TemporaryFilePath
+        {
+            get { return temporaryFilePath ?? (temporaryFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "." + FileType.ToString().ToLower())); }
+            set { temporaryFilePath = value; }
+        }
+
+        private string temporaryFilePath;
     }
 
     /// <summary>
