@@ -86,6 +86,54 @@ namespace Telrelor.Tests
         }
 
         [Fact]
+        public void ArrayFormsReadAndWriteARangeOfChannels()
+        {
+            string channels = StubData.In("channels.txt"), sample = Path.Combine(StubData.Repository, "stubs", "data", "channels.txt");
+            File.Copy(sample, channels, true);
+            try
+            {
+                var values = new float[3];
+                var configs = new CHAN_CONFIG[2];
+                var statuses = new D_STATUS[2];
+                Assert.Equal(3, Channels.RemReadAn(".", "A", 1, 3, ref values));
+                Channels.RemReadConfig(".", "A", 1, 2, ref configs);
+                Channels.RemReadStat(".", "D", 1, 2, ref statuses);
+                Assert.Equal(new[] { 512.5f, 165.25f, 1250.125f }, values);
+                Assert.Equal(("PT-101", "degF", 1, 0), (configs[0].tag, configs[1].chan.an.units, statuses[0].status, statuses[1].status));
+
+                values = new[] { 11f, 22f };
+                configs[1].chan.an.units = "degC";
+                statuses = new[] { new D_STATUS { status = 0 }, new D_STATUS { status = 1 } };
+                Assert.Equal(2, Channels.RemWriteAn(".", "A", 1, 2, ref values));
+                Channels.RemWriteConfig(".", "A", 1, 2, ref configs);
+                Channels.RemWriteDig(".", "D", 1, 2, ref statuses);
+
+                values = new float[2];
+                configs = new CHAN_CONFIG[2];
+                statuses = new D_STATUS[2];
+                Channels.RemReadAn(".", "A", 1, 2, ref values);
+                Channels.RemReadConfig(".", "A", 1, 2, ref configs);
+                Channels.RemReadStat(".", "D", 1, 2, ref statuses);
+                Assert.Equal(new[] { 11f, 22f }, values);
+                Assert.Equal(("PT-101", "degC", 0, 1), (configs[0].tag, configs[1].chan.an.units, statuses[0].status, statuses[1].status));
+            }
+            finally
+            {
+                File.Copy(sample, channels, true);
+            }
+        }
+
+        [Fact]
+        public void ARemoteWriteLeavesTheOtherChannelsAsTheyWere()
+        {
+            File.Copy(Path.Combine(StubData.Repository, "stubs", "data", "channels.txt"), StubData.In("channels.txt"), true);
+            float pressure = 512.5f, flow = 0;
+            Channels.RemWriteAn(".", "A", 1, 1, ref pressure);
+            Channels.RemReadAn(".", "A", 3, 3, ref flow);
+            Assert.Equal(1250.125f, flow);
+        }
+
+        [Fact]
         public void SystemRequestsReportStatusTimeAndZone()
         {
             Sys.DisableSystem(".");
@@ -179,6 +227,15 @@ namespace Telrelor.Tests
                 "2026-12-01 00:00:00,    500.00,     65.00,      1.00",
                 "2026-12-01 00:01:00,    502.66,     64.99,      1.00",
             }, File.ReadAllText(file).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
+        public void DefaultExportWritesTheLogWithTheDefaultSettings()
+        {
+            string file = Store.DefaultDataExport(Log);
+
+            Assert.EndsWith(".csv", file);
+            Assert.Equal(181, File.ReadAllLines(file).Length);
         }
 
         [Fact]
