@@ -86,7 +86,9 @@
                 .then(function (r) { return r.json(); })
                 .then(function (range) {
                     var times = range.NavigatorData.map(function (p) { return p[0]; });
-                    var end = Math.max.apply(null, times), frame = (+t.dataset.timeframe || 60) * (frames[t.dataset.units] || 6e4);
+                    var last = Math.max.apply(null, times), frame = (+t.dataset.timeframe || 60) * (frames[t.dataset.units] || 6e4);
+                    // a live log: the window reaches half a frame past its last point, so the points it gains come by trendLiveData
+                    var end = range.IsLive ? last + frame / 2 : last;
                     var start = Math.max(Math.min.apply(null, times), end - frame);
                     return post("/Dashboard/GetTrendData", { source: source, dashboardCode: current, trendId: trendId,
                         unixStartTimeInMs: start, unixEndTimeInMs: end, noOfSamples: samples, textLogsGroupSize: 4, isOHLC: false })
