@@ -16,20 +16,20 @@ namespace Telrelor.Tests
 
         const string Supervisor = "supervisor:Supervisor1!";
 
-        static string Open(string code, string user = "operator:Operator1!")
+        internal static string Open(string code, string user = "operator:Operator1!", string source = "", bool sto = false)
         {
             string id = Guid.NewGuid().ToString();
-            SiteHost.Send("POST", "/Dashboard/Dashboard", "{\"SignalRId\":\"" + id + "\",\"DashboardCode\":\"" + code + "\",\"Source\":\"\",\"Width\":1200,\"Height\":800}", "application/json", user);
+            SiteHost.Send("POST", "/Dashboard/Dashboard", "{\"SignalRId\":\"" + id + "\",\"DashboardCode\":\"" + code + "\",\"Source\":\"" + source + "\",\"Width\":1200,\"Height\":800}", "application/json", user, sto);
             return id;
         }
 
-        static string PollUntil(string connectionId, string expected)
+        internal static string PollUntil(string connectionId, string expected, bool sto = false)
         {
             var seen = new StringBuilder();
             for (int i = 0; i < 20 && !seen.ToString().Contains(expected); i++)
             {
                 Thread.Sleep(500);
-                seen.Append(SiteHost.Send("GET", "/signalr/poll?connectionId=" + connectionId).Body);
+                seen.Append(SiteHost.Send("GET", "/signalr/poll?connectionId=" + connectionId, sto: sto).Body);
             }
             return seen.ToString();
         }

@@ -23,6 +23,8 @@ namespace Telrelor.Tests
         static string Log => StubData.In("LOGGED_DATA");
         static string Pad7 => StubData.In("REPLICATION", "NorthAmerica", "USA", "Acme", "LOGGED_DATA", "Permian", "Pad7");
 
+        static string SampleChannels => Path.Combine(StubData.Repository, "stubs", "data", "channels.txt");
+
         public ScadaWrapperTests() { _ = StubData.Folder; }
 
         [Fact]
@@ -88,8 +90,8 @@ namespace Telrelor.Tests
         [Fact]
         public void ArrayFormsReadAndWriteARangeOfChannels()
         {
-            string channels = StubData.In("channels.txt"), sample = Path.Combine(StubData.Repository, "stubs", "data", "channels.txt");
-            File.Copy(sample, channels, true);
+            string channels = StubData.In("channels.txt");
+            File.Copy(SampleChannels, channels, true);
             try
             {
                 var values = new float[3];
@@ -119,14 +121,14 @@ namespace Telrelor.Tests
             }
             finally
             {
-                File.Copy(sample, channels, true);
+                File.Copy(SampleChannels, channels, true);
             }
         }
 
         [Fact]
         public void ARemoteWriteLeavesTheOtherChannelsAsTheyWere()
         {
-            File.Copy(Path.Combine(StubData.Repository, "stubs", "data", "channels.txt"), StubData.In("channels.txt"), true);
+            File.Copy(SampleChannels, StubData.In("channels.txt"), true);
             float pressure = 512.5f, flow = 0;
             Channels.RemWriteAn(".", "A", 1, 1, ref pressure);
             Channels.RemReadAn(".", "A", 3, 3, ref flow);

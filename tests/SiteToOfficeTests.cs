@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using Xunit;
 
 namespace Telrelor.Tests
@@ -60,14 +59,8 @@ namespace Telrelor.Tests
             Assert.Contains("Server name or address (TCP)", SiteHost.Send("POST", "/SelectServer/ServerTypeProperties", "serverType=TCPIPServer", sto: true).Body);
 
             Assert.Equal("\"OK\"", SiteHost.Send("POST", "/SelectServer/SetDashboardServer", "dashboardCode=overview&url=PLANT2&scope=All", sto: true).Body);
-            string id = Guid.NewGuid().ToString();
-            SiteHost.Send("POST", "/Dashboard/Dashboard", "{\"SignalRId\":\"" + id + "\",\"DashboardCode\":\"overview\",\"Source\":\"PLANT2\",\"Width\":1200,\"Height\":800}", "application/json", sto: true);
-            string messages = "";
-            for (int i = 0; i < 20 && !messages.Contains("updateValues"); i++)
-            {
-                Thread.Sleep(500);
-                messages += SiteHost.Send("GET", "/signalr/poll?connectionId=" + id, sto: true).Body;
-            }
+            string page = LiveTrendExportTests.Open("overview", source: "PLANT2", sto: true);
+            string messages = LiveTrendExportTests.PollUntil(page, "updateValues", sto: true);
             Assert.Contains("{\"DataPointId\":\"DataPoint1\",\"value\":\"250.75\"", messages);
             Assert.Contains("\"Tag\":\"PT-201\"", messages);
         }
