@@ -33,6 +33,18 @@ namespace Telrelor.Tests
         }
 
         [Fact]
+        public void UIObjectsWithoutTailsOrDataPointsResizeAndListFontsAndTrendsTakeAManualSource()
+        {
+            var callout = new CalloutObject();
+            callout.ChangeSize(4, 2);
+            Assert.Equal((4, 2), (callout.InnerSize.Width, callout.InnerSize.Height));
+            Assert.Empty(new ChannelObject().Fonts);
+            var trend = new TrendObject();
+            trend.SetServer(@"\\plant2\logs", LogFileSources.Manual);
+            Assert.Equal((@"\\plant2\logs", @"\\plant2\logs"), (trend.DataSource, trend.LogTimeDataPoint.DataSource.Server));
+        }
+
+        [Fact]
         public void ConversionPropertiesApplyBeforeFormatting()
         {
             var config = new ChannelConfig();

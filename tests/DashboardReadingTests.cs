@@ -94,6 +94,26 @@ namespace Telrelor.Tests
         }
 
         [Fact]
+        public void ALiveTrendWithNothingNewLeavesTheOtherTrendsLivePointsComing()
+        {
+            var twoTrends = XDocument.Load(StubData.In("WEBHMI", "DASHBOARDS", "trend.xml"));
+            twoTrends.Root.Element("DocumentObjectControl").AddAfterSelf(twoTrends.Root.Element("DocumentObjectControl"));
+            twoTrends.Save(StubData.In("two-trends.xml"));
+            using (var dashboard = Sample().GetDashboard(StubData.Folder, "two-trends.xml", false, false))
+            {
+                var trends = dashboard.UIObjects.OfType<TrendObject>().ToList();
+                LogTime At(int hour, int minute) => new LogTime { DateTime = new DateTime(2026, 12, 1, hour, minute, 0) };
+                trends[0].SetNumberOfPointsToRequest(At(2, 0), At(4, 0), At(3, 30), 120); // its window starts after the log's last point
+                trends[1].SetNumberOfPointsToRequest(At(2, 0), At(4, 0), At(2, 30), 120);
+                var pushed = new System.Threading.Tasks.TaskCompletionSource<Dictionary<string, Dictionary<string, IEnumerable<OHLCValue>>>>();
+                dashboard.LiveChannelDataReceived += (sender, values) => { };
+                dashboard.TrendLiveDataReceived += (sender, data) => pushed.TrySetResult(data);
+                Assert.True(pushed.Task.Wait(10000));
+                Assert.Equal(new[] { trends[1].Id }, pushed.Task.Result.Keys);
+            }
+        }
+
+        [Fact]
         public void CutOffRemovesObjectsOutsideAndShiftsTheRestAndMarginsFollow()
         {
             var da = Sample();

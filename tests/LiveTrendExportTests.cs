@@ -16,9 +16,9 @@ namespace Telrelor.Tests
 
         const string Supervisor = "supervisor:Supervisor1!";
 
-        internal static string Open(string code, string user = "operator:Operator1!", string source = "", bool sto = false)
+        internal static string Open(string code, string user = "operator:Operator1!", string source = "", bool sto = false, string id = null)
         {
-            string id = Guid.NewGuid().ToString();
+            id = id ?? Guid.NewGuid().ToString();
             SiteHost.Send("POST", "/Dashboard/Dashboard", "{\"SignalRId\":\"" + id + "\",\"DashboardCode\":\"" + code + "\",\"Source\":\"" + source + "\",\"Width\":1200,\"Height\":800}", "application/json", user, sto);
             return id;
         }
@@ -97,6 +97,36 @@ namespace Telrelor.Tests
             }
             var line = SiteHost.Send("POST", "/Dashboard/GetTrendData", Trend + "&unixStartTimeInMs=1796083200000&unixEndTimeInMs=1796086800000&noOfSamples=32&textLogsGroupSize=0&isOHLC=false").Body;
             Assert.StartsWith("{\"ChannelData\":[[[1796083200000,500],[1796083200000,502.66000366210938],[1796083200000,500],", line);
+
+            string text = StubData.In("LOGGED_DATA", "text.txt"), entries = File.ReadAllText(text);
+            try
+            {
+                File.AppendAllText(text, "1796092500|Valve <b>V-2</b> opened\n");
+                var events = SiteHost.Send("POST", "/Dashboard/GetTrendData", Trend + "&unixStartTimeInMs=1796089200000&unixEndTimeInMs=1796092800000&noOfSamples=32&textLogsGroupSize=4&isOHLC=true").Body;
+                Assert.Contains("02:35:00 - Valve &lt;b&gt;V-2&lt;/b&gt; opened", events);
+            }
+            finally
+            {
+                File.WriteAllText(text, entries);
+            }
+        }
+
+        [Fact]
+        public void APageThatSwitchesToATrendGetsItsLivePoints()
+        {
+            const string nobody = "nobody:Nobody1!";
+            string page = Open("trend", nobody, id: Open("overview", nobody));
+            SiteHost.Send("POST", "/Dashboard/GetTrendData", Trend + "&unixStartTimeInMs=1796083200000&unixEndTimeInMs=1796094600000&noOfSamples=32&textLogsGroupSize=4&isOHLC=true", user: nobody);
+            string log = StubData.In("LOGGED_DATA", "data.csv"), logged = File.ReadAllText(log);
+            try
+            {
+                File.AppendAllText(log, "1796094300,555.5,60,1290,1\n");
+                Assert.Contains("[1796094300000.0,555.5,555.5,555.5,555.5]]}}]", PollUntil(page, "trendLiveData"));
+            }
+            finally
+            {
+                File.WriteAllText(log, logged);
+            }
         }
 
         static string Upload(string fileName, string content)
@@ -135,8 +165,10 @@ namespace Telrelor.Tests
             Assert.Equal(settings, SiteHost.Send("POST", "/Dashboard/GetTrendDataExportSettings", Trend).Body);
 
             string posted = settings.Replace("\\/Date(0)\\/", "1970-01-01T00:00:00").Replace("\"FileName\":\"\"", "\"FileName\":\"pad7\"");
+            int tempFiles = Directory.GetFiles(Path.GetTempPath()).Length;
             var csv = SiteHost.Send("POST", "/api/DataExport/GenerateExportData", "{\"exportSettings\":" + posted + ",\"source\":\"\",\"dashboardCode\":\"trend\"}", "application/json");
             Assert.StartsWith("Date/Time,A1,A2,A3,D1\r\n2026-12-01 00:00:00,    500.00,     65.00,   1200.00,      1.00\r\n", csv.Body);
+            Assert.Equal(tempFiles, Directory.GetFiles(Path.GetTempPath()).Length);
 
             var zip = SiteHost.Send("POST", "/api/DataExport/GenerateTrendData", "{\"exportSettings\":" + posted.Replace("\"UseZipArchive\":false", "\"UseZipArchive\":true") + ",\"source\":\"\",\"dashboardCode\":\"trend\",\"trendId\":\"TrendObject1\"}", "application/json");
             Assert.Equal(200, zip.Status);

@@ -31,6 +31,9 @@ namespace Telrelor.Tests
             Assert.True(WindowsLocalMachineActions.AddUserToGroup("newbie", "UP_Users_Europe"));
             Assert.True(WindowsLocalMachineActions.CheckIsGroupMember("newbie", "UP_Users_Europe"));
             Assert.False(WindowsLocalMachineActions.CheckIsGroupMember("newbie", "UP_Administrators_Europe"));
+            var europe = (GroupPrincipal)new PrincipalSearcher(new GroupPrincipal(new PrincipalContext(ContextType.Machine), "UP_Users_Europe")).FindOne();
+            europe.Members.Add(new GroupPrincipal(europe.Context, "UP_Administrators_Europe")); // a nested group is listed with no users
+            europe.Save();
             Assert.Equal(new[] { "newbie" }, WindowsLocalMachineActions.GetAllWindowsUsersInGroup("UP_Users_Europe").Select(u => u.UserName));
             Assert.Throws<Exception>(() => WindowsLocalMachineActions.AddUserToGroup("newbie", "UP_Nowhere"));
 

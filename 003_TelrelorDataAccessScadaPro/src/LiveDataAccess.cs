@@ -68,8 +68,14 @@ namespace Telrelor.DataAccess.ScadaPro
             // Get the values
             var digChannelStatus = new List<D_STATUS>();
             var anChannelValues = new List<float>();
+            // The points that the statuses are for, in their order
+            var answeredPoints = new List<DataSourceProperties>();
+            int batchStart = 0;
             foreach (string channelString in points.BuildChannelString()) // build list of points
             {
+                // This call's points: as many as the channel numbers in its string
+                var batchPoints = points.Skip(batchStart).Take(channelString.Split(',').Length - channelString.GetChannelPrefixes().Count).ToList();
+                batchStart += batchPoints.Count;
                 // Start these subsequent call's timestamps
                 var timeStamps = new List<Common.time_et>();
                 // Start these subsequent call's digital channel statuses
@@ -106,6 +112,7 @@ namespace Telrelor.DataAccess.ScadaPro
                 // Add this subs results to existing result sets
                 digChannelStatus.AddRange(digChanStatus);
                 anChannelValues.AddRange(anChanStatus);
+                answeredPoints.AddRange(batchPoints.Take(digChanStatus.Count));
             }
 
             // Find which types need an update.  Check if this server is in our list of server types needing update.
@@ -144,13 +151,13 @@ namespace Telrelor.DataAccess.ScadaPro
             foreach (var ds in digChannelStatus)
             {
                 LiveChannelData newData;
-                var workingDataSourceId = points[curChannel].DataSourceId;
+                var workingDataSourceId = answeredPoints[curChannel].DataSourceId;
                 var config = ChannelConfigs.FindByDataSourceId(workingDataSourceId);
 
 
                 if (config == null)
                 {
-                    Trace.TraceWarning($"Channel '{points[curChannel].DataSourceCode}' Config not found");
+                    Trace.TraceWarning($"Channel '{answeredPoints[curChannel].DataSourceCode}' Config not found");
                     curChannel++;
                     continue;
                 }
@@ -187,8 +194,14 @@ namespace Telrelor.DataAccess.ScadaPro
                 }
 
                 var channelDefinitions = new List<CHAN_CONFIG>();
+                // The channels that the definitions are for, in their order
+                var definedChannels = new List<DataSourceProperties>();
+                int batchStart = 0;
                 foreach (string channelString in channels.BuildChannelString()) // build list of points
                 {
+                    // This call's channels: as many as the channel numbers in its string
+                    var batchChannels = channels.Skip(batchStart).Take(channelString.Split(',').Length - channelString.GetChannelPrefixes().Count).ToList();
+                    batchStart += batchChannels.Count;
                     // Start these subsequent call's timestamps
                     var timeStamps = new List<Common.time_et>();
                     // Start these subsequent call's channel definitions
@@ -202,6 +215,7 @@ namespace Telrelor.DataAccess.ScadaPro
 
                     // Add this subs results to existing result sets
                     channelDefinitions.AddRange(chanDefinitions);
+                    definedChannels.AddRange(batchChannels.Take(chanDefinitions.Count));
                 }
 
                 var channelConfigChangedList = new List<ChannelConfig>();
@@ -210,9 +224,9 @@ namespace Telrelor.DataAccess.ScadaPro
                 for (var c = 0; c < channelDefinitions.Count; c++)
                 {
                     // Build entity from SCADA channel config object
-                    var config = channelDefinitions[c].ToChannelConfig(channels[c].Prefix, channels[c].Number, server);
+                    var config = channelDefinitions[c].ToChannelConfig(definedChannels[c].Prefix, definedChannels[c].Number, server);
                     // Does the channel already exist in cache?
-                    var configCacheIndex = ChannelConfigs.FindIndex(cf => cf.DataSourceId == channels[c].DataSourceId);
+                    var configCacheIndex = ChannelConfigs.FindIndex(cf => cf.DataSourceId == definedChannels[c].DataSourceId);
                     if (configCacheIndex == -1)
                     {
                         // New channel to cache, adding

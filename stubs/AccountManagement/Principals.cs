@@ -279,10 +279,13 @@ namespace System.DirectoryServices.AccountManagement
             e.Add(Members.names.Select(n => new XElement("member", n)));
         }
 
+        /// <summary>
+        /// The users and groups that the group holds
+        /// </summary>
         public PrincipalSearchResult<Principal> GetMembers()
         {
             var names = Members.names;
-            return new PrincipalSearchResult<Principal>(PrincipalContext.Use(false, root => root.Elements("user")
+            return new PrincipalSearchResult<Principal>(PrincipalContext.Use(false, root => root.Elements()
                 .Where(u => names.Any(n => PrincipalContext.Matches(u, n))).Select(u => Load(Context, u)).ToList()));
         }
     }

@@ -41,10 +41,16 @@ namespace Telrelor.BusinessObjects.UI
             base.ChangeSize(x, y);
             InnerSize.Width += x;
             InnerSize.Height += y;
-            TailBasePosition1.X += x;
-            TailBasePosition1.Y += y;
-            TailBasePosition2.X += x;
-            TailBasePosition2.Y += y;
+            if (TailBasePosition1 != null)
+            {
+                TailBasePosition1.X += x;
+                TailBasePosition1.Y += y;
+            }
+            if (TailBasePosition2 != null)
+            {
+                TailBasePosition2.X += x;
+                TailBasePosition2.Y += y;
+            }
         }
         public int BorderRadiusX { get; set; }
         public int BorderRadiusY { get; set; }

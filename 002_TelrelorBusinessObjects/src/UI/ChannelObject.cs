@@ -12,7 +12,7 @@ namespace Telrelor.BusinessObjects.UI
             get
             {
                 var fonts = (List<FontProperties>)base.Fonts;
-                if (DataPoints != null)
+                if (DataPoint != null)
                 {
                     foreach (var datapoint in DataPoints)
                     {

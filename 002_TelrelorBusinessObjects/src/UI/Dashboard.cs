@@ -20,6 +20,7 @@ namespace Telrelor.BusinessObjects.UI
         private Dictionary<string, ILogDataAccess> logDataAccessList;
         private Dictionary<string, ILiveDataAccess> liveDataAccessList;
         private object timerLockObject = new object();
+        private object logDataAccessLockObject = new object();
         private string scope;
 
         public Dashboard(int pollingTime, string userName, string locale)
@@ -118,12 +119,15 @@ namespace Telrelor.BusinessObjects.UI
         {
             string logDataAccessName = "LogDataAccess" + logFilePath;
 
-            if (!LogDataAccessList.ContainsKey(logDataAccessName))
+            lock (logDataAccessLockObject)
             {
-                LogDataAccessList.Add(logDataAccessName, CreateLogDataAccess(logFilePath));
-            }
+                if (!LogDataAccessList.ContainsKey(logDataAccessName))
+                {
+                    LogDataAccessList.Add(logDataAccessName, CreateLogDataAccess(logFilePath));
+                }
 
-            return LogDataAccessList[logDataAccessName];
+                return LogDataAccessList[logDataAccessName];
+            }
         }
 
         private ILiveDataAccess GetLiveDataAccess(string serverName)
@@ -219,6 +223,10 @@ namespace Telrelor.BusinessObjects.UI
                 if (results != null)
                 {
                     var lastTime = results.ChannelValues.Select(val => { if (val.Value.Count() <= 0) return null; return val.Value.Last().CloseTime; }).Max();
+                    if (lastTime == null)
+                    {
+                        continue;
+                    }
 
                     var diff = (Converters.ToUnixTimestampMiliseconds(lastTime) - Converters.ToUnixTimestampMiliseconds(trend.LiveStartTime)) / trend.GetMsBetweenPixels();
 

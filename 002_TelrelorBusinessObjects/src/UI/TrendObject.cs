@@ -99,6 +99,7 @@ namespace Telrelor.BusinessObjects.UI
         {
             switch (logFileSource)
             {
+                case LogFileSources.Manual: LogManualSource = url; break;
                 case LogFileSources.Directory: LogDirectory = url; break;
                 case LogFileSources.LogFile: LogFilePath = url; break;
                 case LogFileSources.DB:
@@ -128,6 +129,7 @@ namespace Telrelor.BusinessObjects.UI
                 fonts.Add(AxisFont);
                 fonts.Add(LoggedTextFont);
                 fonts.Add(LegendMenuFont);
+                fonts.Add(TimeSpanFont);
                 fonts.AddRange(LogTextList.Fonts);
                 if (TrendValueBar != null)
                 {

@@ -96,7 +96,8 @@ namespace Telrelor.Security.Windows.AccountManagement
                 }
                 catch (PasswordException)
                 {
-                    throw new PasswordException();
+                    user.Dispose();
+                    throw;
                 }
             }
             else

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration.Provider;
+using System.Linq;
 using System.DirectoryServices.AccountManagement;
 using System.Web;
 using System.Web.Security;
@@ -36,7 +37,7 @@ namespace Telrelor.Security.Windows.Providers
             GroupPrincipal group = GetAllUsersInGroup(groupName);
             List<WindowsLocalMachineUser> lstUsers = new List<WindowsLocalMachineUser>();
 
-            foreach (UserPrincipal p in group.GetMembers())
+            foreach (UserPrincipal p in group.GetMembers().OfType<UserPrincipal>())
             {
                 lstUsers.Add(ConvertUserPrincipalToLocalUser(p));
             }

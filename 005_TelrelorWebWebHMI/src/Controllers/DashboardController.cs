@@ -117,6 +117,7 @@ namespace Telrelor.Web.WebHMI.Controllers
                 return new HttpStatusCodeResult(HttpStatusCode.BadRequest, "SignalRId needs to be valid Guid");
             }
             Dictionary<string, Dashboard> dashboards = WebAppData.GetApplicationUser(User.Identity.Name).SignalRConnections;
+            Dashboard dashboard;
 
             lock (dashboardsLock)
             {
@@ -161,6 +162,12 @@ namespace Telrelor.Web.WebHMI.Controllers
                         //Change Id for the Connection
                         Dashboard newDash = UserSessionData.GetDashboard(User.Identity.Name, parameters.Source, parameters.DashboardCode);
 
+                        if (newDash == null)
+                        {
+                            Response.StatusCode = HttpStatusCode.NotFound.GetHashCode();
+                            return Json(new AJAXGenericErrorMessage() { Error = "Error", Message = string.Format("Dashboard Source '{0}', Code '{1}' was not found", parameters.Source, parameters.DashboardCode) }, JsonRequestBehavior.AllowGet);
+                        }
+
                         Log.Info("Changing Dashboard Id '{0}' for the '{1}' to the users Signal R Connection Id '{2}' list", dash.Id, newDash.Id, parameters.SignalRId);
 
                         //old map
@@ -187,6 +194,7 @@ namespace Telrelor.Web.WebHMI.Controllers
                             newDash.LiveChannelDataReceived += UserSessionData.LiveDataReceivedHandler;
                             newDash.ChannelConfigChanged += UserSessionData.ChannelConfigChangedHandler;
                             newDash.TrendNavigatorDataReceived += UserSessionData.TrendNavigatorDataReceivedHandler;
+                            newDash.TrendLiveDataReceived += UserSessionData.NewTrendLiveDataReceived;
 
                             Log.Info("Dashboard '{0}' Event handlers added", newDash.Id);
                         }
@@ -199,9 +207,10 @@ namespace Telrelor.Web.WebHMI.Controllers
                         Log.Info("Changing Dashboard Code '{0}' for the '{1}' to the users Signal R Connection Id '{2}' list", dash.Id, newDash.Id, parameters.SignalRId);
                     }
                 }
+                dashboard = dashboards[parameters.SignalRId];
             }
 
-            var dashboardClone = (Dashboard)dashboards[parameters.SignalRId].Clone();
+            var dashboardClone = (Dashboard)dashboard.Clone();
             //scale dashboard if not mobile device or if tablet
             if (!Request.Browser.IsMobileDevice || WebAppData.IsTablet(Request))
             {
@@ -468,12 +477,12 @@ namespace Telrelor.Web.WebHMI.Controllers
             var labelsPerRow = 16;
 
             var timelapse = unixEndTimeInMs - unixStartTimeInMs;
-            var timeLabelSeparation = timelapse / (noOfSamples / labelsPerRow);
+            var timeLabelSeparation = Math.Max(1, timelapse / Math.Max(1, noOfSamples / labelsPerRow));
 
             var data = entries.GroupBy(l => Math.Round((decimal)((l.Time - unixStartTimeInMs) / timeLabelSeparation), 0))
                        .Select(l => new { key = l.Key, values = new { SampleNo = l.Key, MinTime = l.Min(l1 => l1.Time), MaxTime = l.Max(l1 => l1.Time), TotalLabels = l.Count(), FirstFew = l.Take(groupSize) } }).Select(l => l.values).ToList();
 
-            var joinEvents = new Func<IEnumerable<dynamic>, string>(list => string.Join("<br/>", list.Select(le => string.Format("<span class='event-entry'>{0:HH:mm:ss} - {1}</span>", (Converters.UnixTimeMilisecondsToDateTime((long)le.Time)), le.Text))));
+            var joinEvents = new Func<IEnumerable<dynamic>, string>(list => string.Join("<br/>", list.Select(le => string.Format("<span class='event-entry'>{0:HH:mm:ss} - {1}</span>", (Converters.UnixTimeMilisecondsToDateTime((long)le.Time)), HttpUtility.HtmlEncode((string)le.Text)))));
 
             return data.Select(l => new { minTime = l.MinTime, totalLabels = l.TotalLabels, message = l.FirstFew.Count() >= l.TotalLabels ? joinEvents(l.FirstFew) : string.Format("<span>{0:ddd, HH:mm:ss} <em>to</em> {1:ddd, HH:mm:ss}</span><br />{2}<br /><br /><i>(Zoom in for more info)</i>", Converters.UnixTimeMilisecondsToDateTime(l.MinTime), Converters.UnixTimeMilisecondsToDateTime(l.MaxTime), joinEvents(l.FirstFew)) }).ToList();
         }
@@ -509,8 +518,7 @@ namespace Telrelor.Web.WebHMI.Controllers
                 // Get the uploaded file from the Files collection
                 HttpPostedFileBase file = Request.Files[0];
 
-                var inputStream = new byte[file.ContentLength];
-                file.InputStream.Read(inputStream, 0, file.ContentLength);
+                var inputStream = new BinaryReader(file.InputStream).ReadBytes(file.ContentLength);
                 string fileContent = Encoding.UTF8.GetString(inputStream);
 
                 XElement xml;

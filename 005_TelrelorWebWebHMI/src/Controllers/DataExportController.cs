@@ -149,7 +149,9 @@ namespace Telrelor.Web.WebHMI.Controllers
                 }
                 else
                 {
+                    File.Delete(fileToSend);
                     fileToSend = fileCollection.FirstOrDefault();
+                    fileCollection.Skip(1).ToList().ForEach(File.Delete);
                 }
 
                 var result = new FileHttpResponseMessage(HttpStatusCode.OK, fileToSend)

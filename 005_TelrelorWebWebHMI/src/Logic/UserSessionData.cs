@@ -79,17 +79,20 @@ namespace Telrelor.Web.WebHMI.Logic
         {
             string code = Path.GetFileNameWithoutExtension(path);
             var list = UserDashboards(source, userName);
-            var dashboard = list.FirstOrDefault(d => d.DashCode == code);
-            if (dashboard == null)
+            lock (list)
             {
-                dashboard = UIDataAccess(source, userName).GetDashboard(Path.GetDirectoryName(path), Path.GetFileName(path), code, code, null, false, true);
-                if (!string.IsNullOrWhiteSpace(source))
+                var dashboard = list.FirstOrDefault(d => d.DashCode == code);
+                if (dashboard == null)
                 {
-                    dashboard.SetServer(source, null);
+                    dashboard = UIDataAccess(source, userName).GetDashboard(Path.GetDirectoryName(path), Path.GetFileName(path), code, code, null, false, true);
+                    if (!string.IsNullOrWhiteSpace(source))
+                    {
+                        dashboard.SetServer(source, null);
+                    }
+                    list.Add(dashboard);
                 }
-                list.Add(dashboard);
+                return dashboard;
             }
-            return dashboard;
         }
 
         public static global::Telrelor.WebHMI.UI.ScadaPro.UIDataAccess UIDataAccess(string source, string userName = null)

@@ -269,6 +269,7 @@ namespace Telrelor.Scada.Replays
 		{
 			var exportMecFile = Export.CreateMecFileFromSettings(settings);
 			Export.GenerateExportFile(exportMecFile, logFilePath);
+			File.Delete(exportMecFile);
 
 			return settings.Destination.TemporaryFilePath;
 		}
