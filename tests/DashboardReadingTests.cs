@@ -80,6 +80,7 @@ namespace Telrelor.Tests
         {
             var dashboard = Sample().GetDashboards()[1];
             var trend = dashboard.UIObjects.OfType<TrendObject>().Single();
+            Assert.Equal((180, TimeUnits.Minutes), (trend.TimeBasedOptions.InitialTimeFrame, trend.TimeBasedOptions.InitialTimeFrameUnits));
             var initial = dashboard.ReadTrendInitialData(1, trend.Id, 100);
             Assert.False(initial.IsLive);
             Assert.Equal(new[] { new DateTime(2026, 12, 1), new DateTime(2026, 12, 1, 2, 59, 0) }, initial.NavigatorData.Keys.Select(k => k.DateTime));
@@ -111,6 +112,14 @@ namespace Telrelor.Tests
                 Assert.True(pushed.Task.Wait(10000));
                 Assert.Equal(new[] { trends[1].Id }, pushed.Task.Result.Keys);
             }
+        }
+
+        [Fact]
+        public void ALineDrawnRightToLeftKeepsBothEndsInItsBox()
+        {
+            var line = (LineObject)Sample().ReadShape(XElement.Parse("<ShapeObjectControl><shapeType>3</shapeType><borderThickness>2</borderThickness><topPoint><x>601</x><y>171</y></topPoint><bottomPoint><x>321</x><y>219</y></bottomPoint></ShapeObjectControl>"), 1);
+            Assert.Equal((318, 170, 284, 52), (line.position.X, line.position.Y, line.size.Width, line.size.Height));
+            Assert.Equal((282, 2, 2, 50), (line.TopPoint.X, line.TopPoint.Y, line.BottomPoint.X, line.BottomPoint.Y));
         }
 
         [Fact]

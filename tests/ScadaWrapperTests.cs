@@ -58,6 +58,10 @@ namespace Telrelor.Tests
             var dig = configs[1];
             Assert.Equal((1, "OPEN", "CLOSED", "Valve closed"), (dig.type, dig.chan.dig.on_desc, dig.chan.dig.off_desc, dig.chan.dig.al_message));
 
+            var many = new List<CHAN_CONFIG>();
+            Channels.GetChannelConfigs(".", "A," + string.Join(",", Enumerable.Range(1, 200)), ref times, ref many);
+            Assert.Equal((200, "TT-102"), (many.Count, many[1].tag));
+
             string sources = null;
             Channels.GetChannelSources(".", ref sources);
             Assert.Equal("A,D", sources);

@@ -34,6 +34,8 @@ namespace Telrelor.Tests
             var wells = tree.Descendants("WELL").ToDictionary(w => w.Element("Name").Value, w => w.Element("AdminAccess").Value);
             Assert.Equal(new[] { "Pad9", "Alpha" }, wells.Keys);
             Assert.Equal(("0", "1"), (wells["Pad9"], wells["Alpha"]));
+            var permian = tree.Descendants("FIELD").Single(f => f.Element("Name").Value == "Permian");
+            Assert.Equal((true, "5"), (System.IO.Directory.Exists(permian.Element("Path").Value), permian.Element("UserLimit").Value));
         }
 
         [Fact]

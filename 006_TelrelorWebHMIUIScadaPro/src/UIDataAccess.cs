@@ -705,6 +705,8 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             {
                 trend.ChannelBasedOptions = new ChannelBasedOptions
                 {
+                    XAxisChannelIdentifier = trend.ChannelBasedOptions.XAxisChannelIdentifier,
+                    ReadXAxisInitialRangeFromFile = trend.ChannelBasedOptions.ReadXAxisInitialRangeFromFile,
                     DisplayAxis = trendOptionsNode.Read("bTimeAxisChecked", false)
                 };
             }
@@ -712,6 +714,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             {
                 trend.TimeBasedOptions = new TimeBasedOptions
                 {
+                    InitialTimeFrameUnits = trend.TimeBasedOptions.InitialTimeFrameUnits,
                     DisplayTimeScrollBar = trendOptionsNode.Read("bTimeScrollBarChecked", false),
                     InitialTimeFrame = trendOptionsNode.Read("nInitialTimeFrame", 17),
                     TimeDisplayType = (TimeDisplayTypes)trendOptionsNode.Read("nTimeDisplayType", 0),
@@ -780,10 +783,10 @@ namespace Telrelor.WebHMI.UI.ScadaPro
 
             var valueWidth = trendOptionsNode.Read("value_width", 8);
             var valuePrecision = trendOptionsNode.Read("value_precision", 2);
-            var disTag = trendOptionsNode.Read("bValueBarDisplayTag", true);
+            var disTag = trendOptionsNode.Read("bValueBarDisplayTag", false);
             var disDesc = trendOptionsNode.Read("bValueBarDisplayDesc", false);
             var disUnits = trendOptionsNode.Read("bValueBarDisplayUnits", false);
-            var disId = trendOptionsNode.Read("bValueBarDisplayId", false);
+            var disId = trendOptionsNode.Read("bValueBarDisplayId", true);
 
             foreach (XElement lineOption in node.Descendants("LinesOptions"))
             {
@@ -1178,8 +1181,8 @@ namespace Telrelor.WebHMI.UI.ScadaPro
 
                 if (topPointPosition.X > bottomPointPosition.X)
                 {
-                    line.position.X = topPointPosition.X - line.BorderThikness;
-                    line.position.Y = bottomPointPosition.Y - line.BorderThikness;
+                    line.position.X = bottomPointPosition.X - line.BorderThikness;
+                    line.position.Y = topPointPosition.Y - line.BorderThikness;
                 }
                 else
                 {

@@ -67,6 +67,7 @@ namespace User_Query
                             if (nLevel == 0)
                             {
                                 xElementRoot.ReplaceWith(xElementSecLevel);
+                                xElementRoot = xElementSecLevel;
                                 if (nAccessLevel == 1)
                                     return xDoc;  // We're done.
                             }
@@ -138,7 +139,7 @@ namespace User_Query
                                                     {
                                                         XElement xElementAssetGroup = new XElement(
                                                                 CreateNode(4,
-                                                                new DirectoryInfo(Replication.GetReplicationProductRoot(".") + "\\" + strSplit[3]), 2));
+                                                                new DirectoryInfo(xCustomer.Element("Path").Value + "\\LOGGED_DATA\\" + strSplit[3]), 2));
                                                         xCustomer.Add(xElementAssetGroup);
                                                         xElementAssetGroup.Add(xElementSecLevel);
                                                     }
@@ -149,7 +150,7 @@ namespace User_Query
                                             if (customer.Count() == 0)
                                             {
                                                 XElement xElementCustomer = new XElement(CreateNode(3,
-                                                            new DirectoryInfo(Replication.GetReplicationProductRoot(".") + "\\" + strSplit[2]),
+                                                            new DirectoryInfo(xCountry.Element("Path").Value + "\\" + strSplit[2]),
                                                              2));
                                                 xCountry.Add(xElementCustomer);
                                                 
@@ -158,7 +159,7 @@ namespace User_Query
 
                                                 if (nLevel > 4)
                                                 {
-                                                    XElement xElementAssetGroup = new XElement(CreateNode(4, new DirectoryInfo(Replication.GetReplicationProductRoot(".") + "\\" + strSplit[3]), 2));
+                                                    XElement xElementAssetGroup = new XElement(CreateNode(4, new DirectoryInfo(xElementCustomer.Element("Path").Value + "\\LOGGED_DATA\\" + strSplit[3]), 2));
                                                     xElementCustomer.Add(xElementAssetGroup);
                                                     xElementAssetGroup.Add(xElementSecLevel);
                                                 }
@@ -169,7 +170,7 @@ namespace User_Query
                                     if (country.Count() == 0)
                                     {
                                         XElement xElementCountry = new XElement(CreateNode(2,
-                                            new DirectoryInfo(Replication.GetReplicationProductRoot(".") + "\\" + strSplit[1]),
+                                            new DirectoryInfo(el.Element("Path").Value + "\\" + strSplit[1]),
                                             2));
 
                                         el.Add(xElementCountry);
@@ -181,7 +182,7 @@ namespace User_Query
                                         if (nLevel > 3)
                                         {
                                             XElement xElementCustomer = new XElement(CreateNode(3,
-                                            new DirectoryInfo(Replication.GetReplicationProductRoot(".") + "\\" + strSplit[2]),
+                                            new DirectoryInfo(xElementCountry.Element("Path").Value + "\\" + strSplit[2]),
                                             2));
                                             xElementCountry.Add(xElementCustomer);
                                             
@@ -191,7 +192,7 @@ namespace User_Query
                                             if (nLevel > 4)
                                             {
                                                 XElement xElementAssetGroup = new XElement(CreateNode(4,
-                                               new DirectoryInfo(Replication.GetReplicationProductRoot(".") + "\\" + strSplit[3]),
+                                               new DirectoryInfo(xElementCustomer.Element("Path").Value + "\\LOGGED_DATA\\" + strSplit[3]),
                                                 2));
 
                                                 xElementCustomer.Add(xElementAssetGroup);
@@ -238,7 +239,7 @@ namespace User_Query
 
                                         if (nLevel > 4)
                                         {
-                                            strpath = strpath + "\\" + strSplit[3];
+                                            strpath = strpath + "\\LOGGED_DATA\\" + strSplit[3];
 
                                             var assetGroup1 = new XElement(CreateNode(4, new DirectoryInfo(strpath), 2));
 

@@ -218,9 +218,9 @@ namespace User_Query
 
                 return qbeUser;
             }
-            catch (Exception )
+            catch (Exception e)
             {
-                return null;
+                throw new Exception(e.Message);
             }
         }
 
@@ -238,9 +238,9 @@ namespace User_Query
                
                 return grPrincipal;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                return null;
+                throw new Exception(e.Message);
             }
         }
 
@@ -335,7 +335,7 @@ namespace User_Query
                 groupName = groupName + "_" + split[i];
             }
 
-            if (groupName.EndsWith("_"))
+            if (groupName != null && groupName.EndsWith("_"))
             {
                 string[] split2 = groupName.Split('_');
 

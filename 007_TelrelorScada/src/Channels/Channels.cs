@@ -177,7 +177,7 @@ namespace Telrelor.Scada.Channels
         /// </summary>
         public static int GetChannelConfigs(string server, string channels, ref byte[] result)
         {
-            result = new byte[32768];
+            result = new byte[ConfigsBufferSize(channels)];
 
             return MSGetChannelConfigs(server, channels, result);
         }
@@ -194,7 +194,7 @@ namespace Telrelor.Scada.Channels
             int ret;
             int offset = 0;
 
-            result = new byte[32768];
+            result = new byte[ConfigsBufferSize(channels)];
             ret = MSGetChannelConfigs(server, channels, result);
 
             if (Encoding.UTF8.GetString(result, offset, 1) != "1") return (-1);
@@ -227,21 +227,21 @@ namespace Telrelor.Scada.Channels
                 }
                 else if (char.IsNumber(ch_str[0]))
                 {
-                    config.tag = Encoding.UTF8.GetString(result, offset, OLD_TAG_SIZE).Replace("\0", "");
+                    config.tag = Encoding.Default.GetString(result, offset, OLD_TAG_SIZE).Replace("\0", "");
                     if (config.tag.Length == OLD_TAG_SIZE)
                     {
-                        config.tag += Encoding.UTF8.GetString(result, offset + 138, 4).Replace("\0", "");
+                        config.tag += Encoding.Default.GetString(result, offset + 138, 4).Replace("\0", "");
                         if (config.tag.Length == 12)
                         {
-                            config.tag += Encoding.UTF8.GetString(result, offset + 158, 3).Replace("\0", "");
+                            config.tag += Encoding.Default.GetString(result, offset + 158, 3).Replace("\0", "");
                         }
                     }
 
 
-                    config.desc = Encoding.UTF8.GetString(result, offset + OLD_TAG_SIZE, OLD_DESC_SIZE).Replace("\0", "");
+                    config.desc = Encoding.Default.GetString(result, offset + OLD_TAG_SIZE, OLD_DESC_SIZE).Replace("\0", "");
                     if (config.desc.Length == OLD_DESC_SIZE)
                     {
-                        config.desc += Encoding.UTF8.GetString(result, offset + 142, OLD_DESC_SIZE).Replace("\0", "");
+                        config.desc += Encoding.Default.GetString(result, offset + 142, OLD_DESC_SIZE).Replace("\0", "");
                     }
 
                     config.type = BitConverter.ToInt32(result, offset + OLD_TAG_SIZE + OLD_DESC_SIZE);
@@ -253,9 +253,9 @@ namespace Telrelor.Scada.Channels
                     {
                         //аналоговый
                         CopyByteToANCHAN(buf16, ref config);
-                        config.chan.an.units = Encoding.UTF8.GetString(result, offset + 32, OLD_UNITS_SIZE).Replace("\0", "");
+                        config.chan.an.units = Encoding.Default.GetString(result, offset + 32, OLD_UNITS_SIZE).Replace("\0", "");
                         if (config.chan.an.units.Length == OLD_UNITS_SIZE)
-                            config.chan.an.units += Encoding.UTF8.GetString(result, offset + 161, OLD_UNITS_SIZE).Replace("\0", "");
+                            config.chan.an.units += Encoding.Default.GetString(result, offset + 161, OLD_UNITS_SIZE).Replace("\0", "");
 
                         config.chan.an.scale = BitConverter.ToSingle(result, offset + 36);
                         config.chan.an.offset = BitConverter.ToSingle(result, offset + 40);
@@ -267,8 +267,8 @@ namespace Telrelor.Scada.Channels
                         config.chan.an.hs_low = BitConverter.ToSingle(result, offset + 64);
                         config.chan.an.sig_change = BitConverter.ToSingle(result, offset + 68);
 
-                        config.chan.an.al_hi_message = Encoding.UTF8.GetString(result, offset + 74, 97 - 74).Replace("\0", "");
-                        config.chan.an.al_lo_message = Encoding.UTF8.GetString(result, offset + 97, MSG_SIZE).Replace("\0", "");
+                        config.chan.an.al_hi_message = Encoding.Default.GetString(result, offset + 74, 97 - 74).Replace("\0", "");
+                        config.chan.an.al_lo_message = Encoding.Default.GetString(result, offset + 97, MSG_SIZE).Replace("\0", "");
 
                         config.chan.an.al_hi_priority = (UInt16)(BitConverter.ToUInt16(result, offset + 72) % 256);
                         config.chan.an.al_lo_priority = (UInt16)(BitConverter.ToUInt16(result, offset + 73) % 256);
@@ -288,11 +288,11 @@ namespace Telrelor.Scada.Channels
                         CopyByteToDIGCHAN(buf16, ref config);
 
 
-                        config.chan.dig.on_desc = Encoding.UTF8.GetString(result, offset + 32, MSG_SIZE).Replace("\0", "");
-                        config.chan.dig.off_desc = Encoding.UTF8.GetString(result, offset + 32 + MSG_SIZE, MSG_SIZE).Replace("\0", "");
+                        config.chan.dig.on_desc = Encoding.Default.GetString(result, offset + 32, MSG_SIZE).Replace("\0", "");
+                        config.chan.dig.off_desc = Encoding.Default.GetString(result, offset + 32 + MSG_SIZE, MSG_SIZE).Replace("\0", "");
 
                         config.chan.dig.al_priority = (UInt16)(BitConverter.ToUInt16(result, offset + 96) % 256);
-                        config.chan.dig.al_message = Encoding.UTF8.GetString(result, offset + 97, MSG_SIZE).Replace("\0", "");
+                        config.chan.dig.al_message = Encoding.Default.GetString(result, offset + 97, MSG_SIZE).Replace("\0", "");
                         
                         config.chan.dig.al_er_priority = (UInt16)(BitConverter.ToUInt16(result, offset + 186) % 256);
                         config.chan.dig.al_er_delay = (UInt16)(BitConverter.ToUInt16(result, offset + 188));
@@ -316,6 +316,14 @@ namespace Telrelor.Scada.Channels
         }
 
         #endregion
+
+        /// <summary>
+        /// Size of the buffer that MSGetChannelConfigs fills for the channels: at most 216 bytes for each prefix or channel
+        /// </summary>
+        private static int ConfigsBufferSize(string channels)
+        {
+            return Math.Max(32768, 2 + channels.Split(',').Length * 216);
+        }
 
         #region Copy byte[] to structures
 

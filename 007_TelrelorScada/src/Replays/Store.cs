@@ -170,7 +170,7 @@ namespace Telrelor.Scada.Replays
 				values[i] = (fvalue_open_close)Marshal.PtrToStructure(valuesPtr_i_ptr, (typeof(fvalue_open_close)));
 			}
 
-			for (int i = 0; i < Convert.ToInt32(times.Length); i++)
+			for (int i = 0; i < Convert.ToInt32(noLogs); i++)
 			{
 				IntPtr times_i_ptr = new IntPtr(timesPtr.ToInt64() + i * Marshal.SizeOf(typeof(time_et_open_close)));
 				times[i] = (time_et_open_close)Marshal.PtrToStructure(times_i_ptr, (typeof(time_et_open_close)));
@@ -205,7 +205,7 @@ namespace Telrelor.Scada.Replays
 				foreach (string ch in splitChannelList)
 				{
 					char[] chArray = ch.ToCharArray();
-					if (Char.IsNumber(chArray[0]))
+					if (chArray.Length > 0 && Char.IsNumber(chArray[0]))
 					{
 						cntChannels++;
 					}

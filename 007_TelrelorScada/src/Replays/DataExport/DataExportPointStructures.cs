@@ -144,7 +144,7 @@ namespace Telrelor.Scada.Replays.DataExport
         MMddyy = 5,
         yyMMdd = 6,
         yyyyMMdd = 7,
-        yyyy_MM_dd = 7,
+        yyyy_MM_dd = 8,
         yy_MM_dd = 9,
         dd_MMM_yyyy = 10,
         dd_MMM_yy = 11

@@ -128,7 +128,7 @@ namespace Telrelor.Scada.Replays.DataExport
 			config.time_base = Convert.ToByte(settings.Content.DataSheet.DateTimeColumn.TimeBaseType);
 			config.time_unit = Convert.ToByte(settings.Content.DataSheet.DateTimeColumn.TimeUnit);
 			config.skip_type = Convert.ToByte(settings.Content.DataSheet.Filter.FilterType);
-			config.replay_speed = Convert.ToUInt16(settings.Content.DataSheet.Filter.SkipValue);
+			config.replay_speed = Convert.ToUInt32(settings.Content.DataSheet.Filter.SkipValue);
 
 			config.replay_type = Convert.ToByte(
 				(settings.Content.DataSheet.Export ? (byte)Flags.ORT_DATA : (byte)0) |
