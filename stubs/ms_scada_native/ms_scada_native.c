@@ -1,7 +1,7 @@
 /*
  * STAND-IN for ms_scada_native.dll, the ScadaPro product's native library (its live SCADA server,
  * data logger archive, replication store and exporter), which this machine does not have.
- * It exports every function that the wrappers in 007_TelrelorScada declare and computes its answers
+ * It exports every function that the wrappers in Telrelor.Scada declare and computes its answers
  * from plain text files in one data folder, named by the environment variable SCADA_STUB_DATA
  * (default: stubs/data). See stubs/README.md for the file formats.
  * Subscriber logger keys are a licence facility of the product: this stand-in always refuses them.
