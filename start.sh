@@ -16,9 +16,9 @@ if [ ${#need[@]} -gt 0 ]; then
 	DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}"
 fi
 gcc -shared -fPIC -O2 -w -o stubs/ms_scada_native/libms_scada_native.so stubs/ms_scada_native/ms_scada_native.c -lm
-dotnet build 005_TelrelorWebWebHMI/TelrelorWebWebHMI.csproj -v q -nologo
+dotnet build Telrelor.Web.WebHMI/Telrelor.Web.WebHMI.csproj -v q -nologo
 
-site=$root/005_TelrelorWebWebHMI
+site=$root/Telrelor.Web.WebHMI
 run=$root/.run
 mkdir -p "$run/tmp" "$site/App_Data"
 cat > "$run/nginx.conf" <<CONF

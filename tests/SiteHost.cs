@@ -26,7 +26,7 @@ namespace Telrelor.Tests
         static SiteHost Start(bool sto)
         {
             _ = StubData.Folder;
-            string site = Path.GetFullPath(Path.Combine(StubData.Repository, "005_TelrelorWebWebHMI"));
+            string site = Path.GetFullPath(Path.Combine(StubData.Repository, "Telrelor.Web.WebHMI"));
             if (sto)
             {
                 string copy = StubData.In("site-sto");
