@@ -116,7 +116,7 @@ namespace Telrelor.DataAccess.ScadaPro
             return new LogDataResults<Dictionary<LogTime, float>> { Start = start, End = end, ChannelValues = results, TextEntries = ReadTextEntries(text) };
         }
 
-        public LogDataResults<IEnumerable<OHLCValue>> GetFilterredChannelValues(int connectionId, IEnumerable<DataSourceProperties> requestCollection, LogTime start, LogTime end, uint noOfSamples, bool getLogTextEntries)
+        public LogDataResults<IEnumerable<OHLCValue>> GetFilteredChannelValues(int connectionId, IEnumerable<DataSourceProperties> requestCollection, LogTime start, LogTime end, uint noOfSamples, bool getLogTextEntries)
         {
             var channels = requestCollection.ToList();
             var info = ReadCounts(connectionId, start, end);
@@ -156,7 +156,7 @@ namespace Telrelor.DataAccess.ScadaPro
             {
                 return null;
             }
-            return GetFilterredChannelValues(connectionId, requestCollection, startTime, endTime, (uint)Math.Max(resolution, 1), false);
+            return GetFilteredChannelValues(connectionId, requestCollection, startTime, endTime, (uint)Math.Max(resolution, 1), false);
         }
 
         /// <summary>

@@ -399,14 +399,14 @@ namespace Telrelor.WebHMI.UI.ScadaPro
 
             var valueFontNode = node.Descendants("ObjectValue").First();
             channel.DataPoint.VisualProperties.ValueFont = XmlExtensions.ReadFont(valueFontNode);
-            channel.BorderThikness = node.Read("borderThickness", 2);
+            channel.BorderThickness = node.Read("borderThickness", 2);
             channel.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
             channel.DataPoint.VisualProperties.ValueColor = XmlExtensions.ReadColor(valueFontNode, "fontColour", 0x0);
 
             channel.DataPoint.VisualProperties.HasBackground = node.Read("backgroundFill", false);
             channel.DataPoint.VisualProperties.BackgroundColor = XmlExtensions.ReadColor(node, "backgroundColour", 0x6699);
             channel.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
-            channel.BorderThikness = node.Read("borderThickness", 0);
+            channel.BorderThickness = node.Read("borderThickness", 0);
             channel.DataPoint.VisualProperties.AlarmIndicationType = (IndicationType)node.Read("alarmIndicationType", 1);
             channel.DataPoint.VisualProperties.AlarmIndicationStyle = (IndicationStyle)node.Read("alarmIndicationStyle", 0);
             channel.DataPoint.VisualProperties.AlarmIndicationColor = XmlExtensions.ReadColor(node, "alarmIndicationColour", 0xff);
@@ -469,14 +469,14 @@ namespace Telrelor.WebHMI.UI.ScadaPro
 
             var valueFontNode = node.Descendants("ObjectValue").First();
             dropdown.DataPoint.VisualProperties.ValueFont = XmlExtensions.ReadFont(valueFontNode);
-            dropdown.BorderThikness = node.Read("borderThickness", 2);
+            dropdown.BorderThickness = node.Read("borderThickness", 2);
             dropdown.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
             dropdown.DataPoint.VisualProperties.ValueColor = XmlExtensions.ReadColor(valueFontNode, "fontColour", 0x0);
 
             dropdown.DataPoint.VisualProperties.HasBackground = node.Read("backgroundFill", false);
             dropdown.DataPoint.VisualProperties.BackgroundColor = XmlExtensions.ReadColor(node, "backgroundColour", 0x6699);
             dropdown.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
-            dropdown.BorderThikness = node.Read("borderThickness", 0);
+            dropdown.BorderThickness = node.Read("borderThickness", 0);
             dropdown.DataPoint.VisualProperties.AlarmIndicationType = (IndicationType)node.Read("alarmIndicationType", 1);
             dropdown.DataPoint.VisualProperties.AlarmIndicationStyle = (IndicationStyle)node.Read("alarmIndicationStyle", 0);
             dropdown.DataPoint.VisualProperties.AlarmIndicationColor = XmlExtensions.ReadColor(node, "alarmIndicationColour", 0xff);
@@ -512,7 +512,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             wellbore.position.Y = node.Read("top", 0);
             wellbore.size.Width = node.Read("right", 0) - wellbore.position.X;
             wellbore.size.Height = node.Read("bottom", 0) - wellbore.position.Y;
-            wellbore.BorderThikness = node.Read("borderThickness", 2);
+            wellbore.BorderThickness = node.Read("borderThickness", 2);
             wellbore.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
             wellbore.Colors.BackgroundColor = node.Read("fillOn", false) ? XmlExtensions.ReadColor(node, "fillColour", 0x6699) : null;
 
@@ -604,7 +604,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
                 document.size.Height = node.Read("bottom", 0) - document.position.Y;
             }
 
-            document.BorderThikness = node.Read("borderThickness", 0);
+            document.BorderThickness = node.Read("borderThickness", 0);
             document.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
             document.ApplyBackgroundColor = node.Read("fillOn", false);
             document.Colors.BackgroundColor = document.ApplyBackgroundColor ? XmlExtensions.ReadColor(node, "fillColour", 0x6699) : null;
@@ -856,7 +856,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
                     ForeColor = "#444"
                 },
                 ApplyBackgroundColor = true,
-                BorderThikness = 0,
+                BorderThickness = 0,
                 position = { X = 0, Y = 0 },
                 Font = new FontProperties() { Name = "Lucida Console", Size = 10 },
                 size = { Width = 250, Height = 20 },
@@ -940,7 +940,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             text.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
             text.Colors.BackgroundColor = XmlExtensions.ReadColor(node, "fillColour", 0x0);
             text.ApplyBackgroundColor = node.Read("fillOn", false);
-            text.BorderThikness = node.Read("borderThickness", 0);
+            text.BorderThickness = node.Read("borderThickness", 0);
             text.position.X = node.Read("left", 0);
             text.position.Y = node.Read("top", 0);
             text.size.Width = node.Read("right", 0) - text.position.X;
@@ -957,7 +957,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             callout.GroupID = node.Read("GroupID", 0);
             callout.Colors.BackgroundColor = XmlExtensions.ReadColor(node, "fillColour", 0x0);
             callout.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
-            callout.BorderThikness = node.Read("borderThickness", 1);
+            callout.BorderThickness = node.Read("borderThickness", 1);
 
             callout.position.X = node.Read("left", 0);
             callout.position.Y = node.Read("top", 0);
@@ -1152,7 +1152,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
                 shape.Colors.BackgroundColor = XmlExtensions.ReadColor(node, "fillColour", 0x6699);
             }
             shape.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
-            shape.BorderThikness = node.Read("borderThickness", 0);
+            shape.BorderThickness = node.Read("borderThickness", 0);
 
             shape.position.X = node.Read("left", 0);
             shape.position.Y = node.Read("top", 0);
@@ -1181,17 +1181,17 @@ namespace Telrelor.WebHMI.UI.ScadaPro
 
                 if (topPointPosition.X > bottomPointPosition.X)
                 {
-                    line.position.X = bottomPointPosition.X - line.BorderThikness;
-                    line.position.Y = topPointPosition.Y - line.BorderThikness;
+                    line.position.X = bottomPointPosition.X - line.BorderThickness;
+                    line.position.Y = topPointPosition.Y - line.BorderThickness;
                 }
                 else
                 {
-                    line.position.X = topPointPosition.X - line.BorderThikness;
-                    line.position.Y = topPointPosition.Y - line.BorderThikness;
+                    line.position.X = topPointPosition.X - line.BorderThickness;
+                    line.position.Y = topPointPosition.Y - line.BorderThickness;
                 }
 
-                line.size.Width = Math.Abs(bottomPointPosition.X - topPointPosition.X) + 2 * line.BorderThikness;
-                line.size.Height = Math.Abs(bottomPointPosition.Y - topPointPosition.Y) + 2 * line.BorderThikness;
+                line.size.Width = Math.Abs(bottomPointPosition.X - topPointPosition.X) + 2 * line.BorderThickness;
+                line.size.Height = Math.Abs(bottomPointPosition.Y - topPointPosition.Y) + 2 * line.BorderThickness;
 
                 line.TopPoint = new Coordinates() { X = topPointPosition.X - line.position.X, Y = topPointPosition.Y - line.position.Y };
                 line.BottomPoint = new Coordinates() { X = bottomPointPosition.X - line.position.X, Y = bottomPointPosition.Y - line.position.Y };
@@ -1218,7 +1218,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
                     button.Colors.BackgroundColor = XmlExtensions.ReadColor(node, "fillColour", 0x0);
                     button.ApplyBackgroundColor = node.Read("fillOn", false);
                     button.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
-                    button.BorderThikness = node.Read("borderThickness", 0);
+                    button.BorderThickness = node.Read("borderThickness", 0);
                     button.position.X = node.Read("left", 0);
                     button.position.Y = node.Read("top", 0);
                     button.size.Width = node.Read("right", 0) - button.position.X;
@@ -1247,7 +1247,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             dateTime.Colors.BackgroundColor = XmlExtensions.ReadColor(node, "fillColour", 0x0);
             dateTime.ApplyBackgroundColor = true;
             dateTime.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
-            dateTime.BorderThikness = node.Read("borderThickness", 0);
+            dateTime.BorderThickness = node.Read("borderThickness", 0);
             dateTime.position.X = node.Read("left", 0);
             dateTime.position.Y = node.Read("top", 0);
             dateTime.size.Width = node.Read("right", 0) - dateTime.position.X;
@@ -1303,7 +1303,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             shapeIndicator.IsTextVisible = node.Read("textVisible", false);
             shapeIndicator.RoundRadius = node.Read("roundRadius", 0);
             shapeIndicator.TextPosition = node.Read("textPosition", 0);
-            shapeIndicator.TextAllignment = node.Read("textAlignment", 0);
+            shapeIndicator.TextAlignment = node.Read("textAlignment", 0);
             shapeIndicator.BackStyle = node.Read("backStyle", 0);
 
             shapeIndicator.ShapeIndicatorColors.BackgroundColor = XmlExtensions.ReadColor(node, "bkColour"); ;
@@ -1314,7 +1314,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             shapeIndicator.ShapeIndicatorColors.OffGradientColor = XmlExtensions.ReadColor(node, "offGradientColour");
             shapeIndicator.ShapeIndicatorColors.OnColor = XmlExtensions.ReadColor(node, "onColour");
             shapeIndicator.ShapeIndicatorColors.OnGradientColor = XmlExtensions.ReadColor(node, "onGradientColour");
-            shapeIndicator.BorderThikness = node.Read("borderThickness", 0);
+            shapeIndicator.BorderThickness = node.Read("borderThickness", 0);
             shapeIndicator.ShapeIndicatorColors.BorderColor = XmlExtensions.ReadColor(node, "borderColour");
             shapeIndicator.Font = XmlExtensions.ReadFont(node);
             return shapeIndicator;
@@ -1330,7 +1330,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             image.size.Width = node.Read("right", 0) - image.position.X;
             image.size.Height = node.Read("bottom", 0) - image.position.Y;
             image.Source = node.Read("ImageData", "");
-            image.BorderThikness = node.Read("borderThickness", 0);
+            image.BorderThickness = node.Read("borderThickness", 0);
             image.Colors.BorderColor = XmlExtensions.ReadColor(node, "borderColour", 0x0);
             image.Colors.BackgroundColor = XmlExtensions.ReadColor(node, "fillColour", 0x0);
             image.ApplyBackgroundColor = node.Read("fillOn", false);

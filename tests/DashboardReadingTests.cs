@@ -87,7 +87,7 @@ namespace Telrelor.Tests
 
             var start = new LogTime { DateTime = new DateTime(2026, 12, 1) };
             var end = new LogTime { DateTime = new DateTime(2026, 12, 1, 1, 0, 0) };
-            var data = dashboard.ReadTrendFilterredLogData(1, trend.Id, start, end, 6, true);
+            var data = dashboard.ReadTrendFilteredLogData(1, trend.Id, start, end, 6, true);
             var a1 = data.ChannelValues.Single().Value.ToList();
             Assert.Equal(6, a1.Count);
             Assert.Equal(500f, a1[0].Open);

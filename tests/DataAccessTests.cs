@@ -56,7 +56,7 @@ namespace Telrelor.Tests
             Assert.Equal(new[] { 1205f, 1205.5f, 1206f }, raw.ChannelValues[a3].Values);
             Assert.Equal("Operator started pump", raw.TextEntries.Single().Text);
 
-            var ohlc = log.GetFilterredChannelValues(1, new[] { a3 }, At(0), At(180), 3, true).ChannelValues[a3].ToList();
+            var ohlc = log.GetFilteredChannelValues(1, new[] { a3 }, At(0), At(180), 3, true).ChannelValues[a3].ToList();
             Assert.Equal(3, ohlc.Count);
             Assert.Equal((1230f, 1259.5f, T0.AddMinutes(60), T0.AddMinutes(119)), (ohlc[1].Open, ohlc[1].Close, ohlc[1].OpenTime.DateTime, ohlc[1].CloseTime.DateTime));
 

@@ -43,7 +43,7 @@ namespace Telrelor.BusinessObjects.DataAccess {
         /// <param name="noOfSamples">The number of samples</param>
         /// <param name="getLogTextEntries">If true, get Text Entries in addition to the channel data</param>
         /// <returns>The results containing the values of the requested channels</returns>
-        LogDataResults<IEnumerable<OHLCValue>> GetFilterredChannelValues(int connectionId, IEnumerable<DataSourceProperties> requestCollection, LogTime start, LogTime end, uint noOfSamples, bool getLogTextEntries);
+        LogDataResults<IEnumerable<OHLCValue>> GetFilteredChannelValues(int connectionId, IEnumerable<DataSourceProperties> requestCollection, LogTime start, LogTime end, uint noOfSamples, bool getLogTextEntries);
 
         LogDataResults<IEnumerable<OHLCValue>> GetLastFilteredChannelValue(int connectionId, IEnumerable<DataSourceProperties> requestCollection, LogTime startTime, LogTime endTime, int resolution);
 

@@ -13,7 +13,7 @@ namespace Telrelor.BusinessObjects.UI
         public Coordinates position { get; set; } = new Coordinates();
         public Dimensions size { get; set; } = new Dimensions();
         public BaseUIColors Colors { get; set; } = new BaseUIColors();
-        public int BorderThikness { get; set; }
+        public int BorderThickness { get; set; }
         public bool ApplyBackgroundColor { get; set; }
         public int zIndex { get; set; }
         public int GroupID { get; set; }

@@ -158,7 +158,7 @@ namespace Telrelor.BusinessObjects.UI
             }
         }
 
-        private void LiveDataAccessChannelConfigChanged(ILiveDataAccess da, List<Telrelor.BusinessObjects.Entities.ChannelConfig> channelConfigs)
+        private void LiveDataAccessChannelConfigChanged(ILiveDataAccess da, List<ChannelConfig> channelConfigs)
         {
             if (ChannelConfigChanged != null)
             {
@@ -338,13 +338,13 @@ namespace Telrelor.BusinessObjects.UI
             {
                 long endTime = logFileInfo.EndTime.UnixTimeSeconds;
                 //get one week before
-                long blockTimeLenght = 604800;
+                long blockTimeLength = 604800;
                 long startTime = endTime;
                 long progressBase = logFileInfo.EndTime.UnixTimeSeconds - logFileInfo.StartTime.UnixTimeSeconds;
 
                 while (endTime > logFileInfo.StartTime.UnixTimeSeconds)
                 {
-                    startTime = endTime - blockTimeLenght;
+                    startTime = endTime - blockTimeLength;
 
                     if (startTime < logFileInfo.StartTime.UnixTimeSeconds)
                     {
@@ -352,7 +352,7 @@ namespace Telrelor.BusinessObjects.UI
                     }
 
                     uint noOfSamplesInBlock = (uint)Math.Ceiling((decimal)noOfSamples * (decimal)(endTime - startTime) / (decimal)progressBase);
-                    LogDataResults<IEnumerable<OHLCValue>> data = logDataAccess.GetFilterredChannelValues(userId, channels, new LogTime { UnixTimeSeconds = startTime }, new LogTime { UnixTimeSeconds = endTime }, noOfSamplesInBlock, false);
+                    LogDataResults<IEnumerable<OHLCValue>> data = logDataAccess.GetFilteredChannelValues(userId, channels, new LogTime { UnixTimeSeconds = startTime }, new LogTime { UnixTimeSeconds = endTime }, noOfSamplesInBlock, false);
 
                     Dictionary<LogTime, float> navigatorData = new Dictionary<LogTime, float>();
                     
@@ -374,7 +374,7 @@ namespace Telrelor.BusinessObjects.UI
                         return;
                     }
 
-                    endTime = endTime - blockTimeLenght;
+                    endTime = endTime - blockTimeLength;
                 }
             }
             finally
@@ -383,28 +383,17 @@ namespace Telrelor.BusinessObjects.UI
             }
         }
 
-        private Dictionary<LogTime, float> ConvertNavigatorValues(LogDataResults<IEnumerable<OHLCValue>> data)
-        {
-            Dictionary<LogTime, float> result = new Dictionary<LogTime, float>();
-
-            foreach (var keyValueChannel in data.ChannelValues)
-            {
-            }
-
-            return result;
-        }
-
         public virtual string GetTrendLogFilePath(string path)
         {
             return path;
         }
 
-        public LogDataResults<IEnumerable<OHLCValue>> ReadTrendFilterredLogData(int userId, string trendId, LogTime startTime, LogTime endTime, uint noOfSamples, bool getLogTextEntries)
+        public LogDataResults<IEnumerable<OHLCValue>> ReadTrendFilteredLogData(int userId, string trendId, LogTime startTime, LogTime endTime, uint noOfSamples, bool getLogTextEntries)
         {
             TrendObject trend = UIObjects.OfType<TrendObject>().First(t => t.Id == trendId);
             string trendLogFilePath = GetTrendLogFilePath(trend.DataSource);
             ILogDataAccess logDataAccess = this.GetLogDataAccess(trendLogFilePath);
-            return logDataAccess.GetFilterredChannelValues(userId, trend.DataPoints.Select(dp => dp.DataSource).ToList(),
+            return logDataAccess.GetFilteredChannelValues(userId, trend.DataPoints.Select(dp => dp.DataSource).ToList(),
                                                            startTime, endTime, noOfSamples, getLogTextEntries);
         }
 
@@ -532,14 +521,14 @@ namespace Telrelor.BusinessObjects.UI
         {
             int width = (int)Math.Round((float)containerWidth / (float)containerHeight * Height);
 
-            var scalebleObjects = UIObjects.Where(o => o is DocumentObject && o.Anchor.HasFlag(AnchorStyles.Bottom));
-            var scalebleObjectsX = UIObjects.Where(o => o is DocumentObject && o.Anchor.HasFlag(AnchorStyles.Right));
+            var scalableObjects = UIObjects.Where(o => o is DocumentObject && o.Anchor.HasFlag(AnchorStyles.Bottom));
+            var scalableObjectsX = UIObjects.Where(o => o is DocumentObject && o.Anchor.HasFlag(AnchorStyles.Right));
 
-            foreach (var o in scalebleObjects)
+            foreach (var o in scalableObjects)
             {
                 o.size.Height = this.Height - o.position.Y;
             }
-            foreach (var o in scalebleObjectsX)
+            foreach (var o in scalableObjectsX)
             {
                  o.size.Width = width - o.position.X;
             }

@@ -21,7 +21,7 @@ namespace Telrelor.BusinessObjects.UI
         public bool IsTextVisible { get; set; }
         public int RoundRadius { get; set; }
         public int TextPosition { get; set; }
-        public int TextAllignment { get; set; }
+        public int TextAlignment { get; set; }
         public int BackStyle { get; set; }
         public ShapeIndicatorColors ShapeIndicatorColors { get; set; } = new ShapeIndicatorColors();
         public FontProperties Font { get; set; }

@@ -448,7 +448,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             var startTime = Converters.UnixTimeMilisecondsToLogTime(unixStartTimeInMs);
             var endTime = Converters.UnixTimeMilisecondsToLogTime(unixEndTimeInMs);
-            var trendData = dashboard.ReadTrendFilterredLogData(((ApplicationUser)User.Identity).UserId, trendId, startTime, endTime, noOfSamples, true);
+            var trendData = dashboard.ReadTrendFilteredLogData(((ApplicationUser)User.Identity).UserId, trendId, startTime, endTime, noOfSamples, true);
 
             var lastNoOfPoints = trendData.ChannelValues.Max(val => (val.Value.Count() > 0) ? val.Value.Last().CloseTime : null);
             trend.SetNumberOfPointsToRequest(startTime, endTime, lastNoOfPoints, (int)noOfSamples);
