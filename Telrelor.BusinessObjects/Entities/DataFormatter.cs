@@ -1,15 +1,17 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
+using Telrelor.BusinessObjects.UI;
 
 namespace Telrelor.BusinessObjects.Entities {
     public class DataFormatter {
-        protected Telrelor.BusinessObjects.UI.DataDisplayProperties displayProperties {
+        protected DataDisplayProperties displayProperties {
             get;
             set;
         }
 
-        public DataFormatter(Telrelor.BusinessObjects.UI.DataDisplayProperties displayProperties) {
+        public DataFormatter(DataDisplayProperties displayProperties) {
             this.displayProperties = displayProperties;
         }
 
@@ -29,48 +31,40 @@ namespace Telrelor.BusinessObjects.Entities {
             } else if (value.GetType() == typeof(DateTimeAndTimeZone)) {
                 str = Converters.ToUnixTimestampMiliseconds(((DateTimeAndTimeZone)value).DateTime).ToString();
             } else {
-                double num = Convert.ToDouble(value);
-                string text2 = FormatString(num, width, precision, locale);
+                double number = Convert.ToDouble(value);
+                string formatted = FormatString(number, width, precision, locale);
                 if (isEngineeringNotation) {
-                    if (text2.Length > width) {
-                        int num2;
+                    if (formatted.Length > width) {
                         do {
-                            text2 = FormatStringEng(num, width, precision, locale);
-                            if (text2.Length <= width) {
+                            formatted = FormatStringEng(number, width, precision, locale);
+                            if (formatted.Length <= width) {
                                 break;
                             }
-
-                            num2 = precision;
-                            precision = num2 - 1;
                         }
-                        while (num2 > 0);
+                        while (precision-- > 0);
 
-                        if (text2.Length <= width) {
-                            str = text2.Trim();
+                        if (formatted.Length <= width) {
+                            str = formatted.Trim();
                         }
                     }
-                } else if (text2.Length > width) {
-                    int num2;
+                } else if (formatted.Length > width) {
                     do {
-                        text2 = FormatString(num, width, precision, locale);
-                        if (text2.Length <= width) {
+                        formatted = FormatString(number, width, precision, locale);
+                        if (formatted.Length <= width) {
                             break;
                         }
-
-                        num2 = precision;
-                        precision = num2 - 1;
                     }
-                    while (num2 > 0);
+                    while (precision-- > 0);
                 }
 
-                if (precision < 0 && text2.Length > width) {
+                if (precision < 0 && formatted.Length > width) {
                     if (width >= 8) {
                         return "OVERFLOW";
                     }
 
                     return "O/F".Substring(0, (width > 3) ? 3 : width);
                 }
-                str = text2.Trim();
+                str = formatted.Trim();
             }
 
             return str;
@@ -78,9 +72,9 @@ namespace Telrelor.BusinessObjects.Entities {
 
         protected virtual string FormatString(double value, int width, int precision, string locale) {
             string numberGroupSeparator = new CultureInfo(locale).NumberFormat.NumberGroupSeparator;
-            string value2 = string.Format("{0},{1}:n{2}{3}", "{0", width, precision, "}");
-            string text = string.Format(new CultureInfo(locale), value2, value);
-            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape(numberGroupSeparator));
+            string format = string.Format("{0},{1}:n{2}{3}", "{0", width, precision, "}");
+            string text = string.Format(new CultureInfo(locale), format, value);
+            Regex regex = new Regex(Regex.Escape(numberGroupSeparator));
             while (text.Length > width && text.Contains(numberGroupSeparator)) {
                 text = regex.Replace(text, "", 1);
             }

@@ -16,8 +16,5 @@ namespace Telrelor.BusinessObjects.Entities {
             get;
             set;
         }
-
-        public DateTimeAndTimeZone() {
-        }
     }
 }

@@ -74,8 +74,5 @@ namespace Telrelor.BusinessObjects.Entities {
             get;
             set;
         }
-
-        public DigitalChannelProperties() {
-        }
     }
 }

@@ -1,6 +1,6 @@
 namespace Telrelor.BusinessObjects.Entities {
     public interface IChannelProperties {
-        System.UInt16 al_er_delay {
+        ushort al_er_delay {
             get;
             set;
         }

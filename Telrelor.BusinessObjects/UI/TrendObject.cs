@@ -149,17 +149,17 @@ namespace Telrelor.BusinessObjects.UI
             TrendDateTimeObject.Scale(widthRatio, heightRatio, fontSizeScaleRatio);
         }
 
-        public void SetNumberOfPointsToRequest(LogTime StartTime, LogTime EndTime, LogTime LastPointTime, int TrendResolution)
+        public void SetNumberOfPointsToRequest(LogTime startTime, LogTime endTime, LogTime lastPointTime, int trendResolution)
         {
-            if (LastPointTime != null && LastPointTime.DateTime < EndTime.DateTime)
+            if (lastPointTime != null && lastPointTime.DateTime < endTime.DateTime)
             {
                 // Some points will be loaded
-                decimal TotalMiliseconds = Converters.ToUnixTimestampMiliseconds(EndTime) - Converters.ToUnixTimestampMiliseconds(StartTime);
-                decimal LoadedMiliseconds = Converters.ToUnixTimestampMiliseconds(LastPointTime) - Converters.ToUnixTimestampMiliseconds(StartTime);
-                decimal rightSide = 1 - LoadedMiliseconds / TotalMiliseconds;
-                clientSideDataResolution = rightSide < 1 && rightSide > 0 ? Convert.ToInt32((decimal)rightSide * TrendResolution) : 1;
-                LiveStartTime = LastPointTime;
-                LiveEndTime = EndTime;
+                decimal totalMiliseconds = Converters.ToUnixTimestampMiliseconds(endTime) - Converters.ToUnixTimestampMiliseconds(startTime);
+                decimal loadedMiliseconds = Converters.ToUnixTimestampMiliseconds(lastPointTime) - Converters.ToUnixTimestampMiliseconds(startTime);
+                decimal rightSide = 1 - loadedMiliseconds / totalMiliseconds;
+                clientSideDataResolution = rightSide < 1 && rightSide > 0 ? Convert.ToInt32(rightSide * trendResolution) : 1;
+                LiveStartTime = lastPointTime;
+                LiveEndTime = endTime;
             }
             else
             {
