@@ -14,7 +14,7 @@ using Common = Telrelor.Scada.Common.Common;
 
 namespace Telrelor.DataAccess.ScadaPro
 {
-    public static  class Converters
+    public static class Converters
     {
         public static LogTime Time(this Common.time_et timeEt)
         {
@@ -79,7 +79,7 @@ namespace Telrelor.DataAccess.ScadaPro
         }
 
         /// <summary>
-        /// Returns a list or strings with all of the prefixes from the channelString
+        /// Returns a list of strings with all of the prefixes from the channelString
         /// </summary>
         /// <param name="channelString">Channel string to search</param>
         /// <returns>a list containing the prefixes</returns>

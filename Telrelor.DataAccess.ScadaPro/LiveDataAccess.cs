@@ -7,7 +7,6 @@ using Telrelor.BusinessObjects.Entities;
 using Telrelor.Scada.Channels;
 using Telrelor.Scada.Common;
 using Telrelor.Scada.Replication;
-using Converters = Telrelor.DataAccess.ScadaPro.Converters;
 
 namespace Telrelor.DataAccess.ScadaPro
 {
@@ -252,7 +251,7 @@ namespace Telrelor.DataAccess.ScadaPro
                     {
                         try
                         {
-                            // Piss the changes down the stream to the listener
+                            // Pass the changes down the stream to the listener
                             ChannelConfigChanged(this, channelConfigChangedList);
                         }
                         catch (Exception ex)
@@ -291,16 +290,8 @@ namespace Telrelor.DataAccess.ScadaPro
 
         public DateTimeAndTimeZone GetSystemDateTime(int connectionId)
         {
-            try
-            {
-                return SystemSupport.GetSystemDateTimeAndTimeZone(connectionId, server);
-            }
-            finally
-            {
-                ;
-            }
-                
-       }
+            return SystemSupport.GetSystemDateTimeAndTimeZone(connectionId, server);
+        }
     
     }
 
