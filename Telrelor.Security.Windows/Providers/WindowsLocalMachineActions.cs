@@ -47,7 +47,7 @@ namespace Telrelor.Security.Windows.Providers
 
 
 
-        //Helper Methoeds that are not exposed
+        //Helper methods that are not exposed
         private static WindowsLocalMachineUser ConvertUserPrincipalToLocalUser(UserPrincipal user)
         {
             if (user != null)
@@ -61,7 +61,7 @@ namespace Telrelor.Security.Windows.Providers
                 {
                     if (user.Description.Contains("@"))
                     {
-                        email = user.Description; //We will alyways store the email as the description if we store it
+                        email = user.Description; //We will always store the email as the description if we store it
                     }
                     else
                     {
