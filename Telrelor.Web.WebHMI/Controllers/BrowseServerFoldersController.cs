@@ -7,10 +7,6 @@ namespace Telrelor.Web.WebHMI.Controllers
     {
         public class BrowseServerFoldersProperties
         {
-            public BrowseServerFoldersProperties()
-            {
-            }
-
             public string Title { get; set; }
             public string FileTypes { get; set; }
             public string ExcludeFileTypes { get; set; }

@@ -81,7 +81,7 @@ namespace Telrelor.Web.WebHMI.Controllers
                 }
                 else
                 {
-                    Log.Info("STO Mode, dashbords were not loaded and no Source set. Redirecting to the Map");
+                    Log.Info("STO Mode, dashboards were not loaded and no Source set. Redirecting to the Map");
                     return RedirectToAction("Index", "Map");
                 }
             }
@@ -107,8 +107,6 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             try
             {
-                var width = parameters.Width;
-                var height = parameters.Height;
                 var connectionGuid = new Guid(parameters.SignalRId); //check if value is valid (Guid)
             }
             catch
@@ -130,7 +128,7 @@ namespace Telrelor.Web.WebHMI.Controllers
                     {
                         var message = string.Format("Dashboard Source '{0}', Code '{1}' was not found. Signal R Connection Id '{2}', User Name: '{3}'", parameters.Source, parameters.DashboardCode, parameters.SignalRId, User.Identity.Name);
                         Log.Info(message);
-                        Response.StatusCode = HttpStatusCode.NotFound.GetHashCode();
+                        Response.StatusCode = (int)HttpStatusCode.NotFound;
                         return Json(new AJAXGenericErrorMessage() { Error = "Error", Message = message }, JsonRequestBehavior.AllowGet);
                     }
 
@@ -164,7 +162,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
                         if (newDash == null)
                         {
-                            Response.StatusCode = HttpStatusCode.NotFound.GetHashCode();
+                            Response.StatusCode = (int)HttpStatusCode.NotFound;
                             return Json(new AJAXGenericErrorMessage() { Error = "Error", Message = string.Format("Dashboard Source '{0}', Code '{1}' was not found", parameters.Source, parameters.DashboardCode) }, JsonRequestBehavior.AllowGet);
                         }
 
@@ -183,7 +181,7 @@ namespace Telrelor.Web.WebHMI.Controllers
                         }
                         else
                         {
-                            Log.Info("{0} more listener(s) are for theDashboard '{1}'. Event handlers are NOT removed", dashCount - 1, dash.Id);
+                            Log.Info("{0} more listener(s) are for the Dashboard '{1}'. Event handlers are NOT removed", dashCount - 1, dash.Id);
                         }
 
                         //new map
@@ -258,7 +256,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (dashboard == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.NotFound.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.NotFound;
                 Response.ContentType = "application/json";
                 return Json(new AJAXGenericErrorMessage() { Error = "Not Found", Message = string.Format("Dashboard Code '{0}'  not found", dashboardCode) }, JsonRequestBehavior.AllowGet);
             }
@@ -267,7 +265,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (trend == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.NotFound.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.NotFound;
                 Response.ContentType = "application/json";
                 return Json(new AJAXGenericErrorMessage() { Error = "Not Found", Message = string.Format("Trend Id '{0}'  not found", trendId) }, JsonRequestBehavior.AllowGet);
             }
@@ -294,7 +292,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (dashboard == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.NotFound.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.NotFound;
                 Response.ContentType = "application/json";
                 return Json(new AJAXGenericErrorMessage() { Error = "Not Found", Message = string.Format("Dashboard Code '{0}'  not found", dashboardCode) }, JsonRequestBehavior.AllowGet);
             }
@@ -303,7 +301,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (trend == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.NotFound.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.NotFound;
                 Response.ContentType = "application/json";
                 return Json(new AJAXGenericErrorMessage() { Error = "Not Found", Message = string.Format("Trend Id '{0}'  not found", trendId) }, JsonRequestBehavior.AllowGet);
             }
@@ -330,7 +328,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (dashboard == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.NotFound.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.NotFound;
                 Response.ContentType = "application/json";
                 return Json(new AJAXGenericErrorMessage() { Error = "Not Found", Message = string.Format("Dashboard Code '{0}'  not found", dashboardCode) }, JsonRequestBehavior.AllowGet);
             }
@@ -372,7 +370,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (dashboard == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.NotFound.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.NotFound;
                 Response.ContentType = "application/json";
                 return Json(new AJAXGenericErrorMessage() { Error = "Not Found", Message = string.Format("Dashboard Code '{0}'  not found", dashboardCode) }, JsonRequestBehavior.AllowGet);
             }
@@ -381,7 +379,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (trend == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.NotFound.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.NotFound;
                 Response.ContentType = "application/json";
                 return Json(new AJAXGenericErrorMessage() { Error = "Not Found", Message = string.Format("Trend Id '{0}'  not found", trendId) }, JsonRequestBehavior.AllowGet);
             }
@@ -393,7 +391,7 @@ namespace Telrelor.Web.WebHMI.Controllers
             }
             catch (LogFileException e)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.InternalServerError.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.InternalServerError;
                 Log.Error("Failed to read Trend Initial Data", e);
                 return Json(new AJAXGenericErrorMessage() { Error = "Failed to read data", Message = "See log file for more information" }, JsonRequestBehavior.AllowGet);
             }
@@ -427,7 +425,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (dashboard == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.NotFound.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.NotFound;
                 Response.ContentType = "application/json";
                 return Json(new AJAXGenericErrorMessage() { Error = "Not Found", Message = string.Format("Dashboard Code '{0}'  not found", dashboardCode) }, JsonRequestBehavior.AllowGet);
             }
@@ -441,7 +439,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (trend == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.NotFound.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.NotFound;
                 Response.ContentType = "application/json";
                 return Json(new AJAXGenericErrorMessage() { Error = "Not Found", Message = string.Format("Trend Id '{0}'  not found", trendId) }, JsonRequestBehavior.AllowGet);
             }
@@ -450,8 +448,8 @@ namespace Telrelor.Web.WebHMI.Controllers
             var endTime = Converters.UnixTimeMilisecondsToLogTime(unixEndTimeInMs);
             var trendData = dashboard.ReadTrendFilteredLogData(((ApplicationUser)User.Identity).UserId, trendId, startTime, endTime, noOfSamples, true);
 
-            var lastNoOfPoints = trendData.ChannelValues.Max(val => (val.Value.Count() > 0) ? val.Value.Last().CloseTime : null);
-            trend.SetNumberOfPointsToRequest(startTime, endTime, lastNoOfPoints, (int)noOfSamples);
+            var lastPointTime = trendData.ChannelValues.Max(val => (val.Value.Count() > 0) ? val.Value.Last().CloseTime : null);
+            trend.SetNumberOfPointsToRequest(startTime, endTime, lastPointTime, (int)noOfSamples);
 
             var result = ((isOHLC)
                              ? trendData.ChannelValues.Select(channels => channels.Value.Select(ohlc => new double?[] { Converters.ToUnixTimestampMiliseconds(ohlc.OpenTime), Converters.ToNullableDouble(ohlc.Open), Converters.ToNullableDouble(ohlc.High), Converters.ToNullableDouble(ohlc.Low), Converters.ToNullableDouble(ohlc.Close) }).ToArray()).ToArray()
@@ -501,7 +499,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (dashboard == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.BadRequest.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.BadRequest;
                 return Json(new AJAXGenericErrorMessage() { Error = "Invalid Dashboard", Message = string.Format("Dashboard Code '{0}' not found", dashboardCode) }, JsonRequestBehavior.AllowGet);
             }
 
@@ -509,7 +507,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 
             if (trend == null)
             {
-                Response.StatusCode = System.Net.HttpStatusCode.BadRequest.GetHashCode();
+                Response.StatusCode = (int)HttpStatusCode.BadRequest;
                 return Json(new AJAXGenericErrorMessage() { Error = "Invalid Trend", Message = string.Format("Tren Id '{0}' not found in the Dashboard Code '{1}'", trendId, dashboardCode) }, JsonRequestBehavior.AllowGet);
             }
 
@@ -543,7 +541,7 @@ namespace Telrelor.Web.WebHMI.Controllers
                 {
                     string message = string.Format("Failed to load Trend from the file {0}", file.FileName);
                     Log.Error(message, ex);
-                    Response.StatusCode = System.Net.HttpStatusCode.BadRequest.GetHashCode();
+                    Response.StatusCode = (int)HttpStatusCode.BadRequest;
                     return Json(new AJAXGenericErrorMessage() { Error = "Invalid File", Message = message }, JsonRequestBehavior.AllowGet);
                 }
 
@@ -558,7 +556,7 @@ namespace Telrelor.Web.WebHMI.Controllers
                 newTrend.ExtendRight = trend.ExtendRight;
                 newTrend.Anchor = trend.Anchor;
 
-                //remove existing element, ADd new one
+                //remove existing element, add new one
                 dashboard.RemoveUIObject(trend);
                 dashboard.AddUIObject(newTrend);
 
@@ -568,7 +566,7 @@ namespace Telrelor.Web.WebHMI.Controllers
                 dashboard.ResendConfig = true;
                 return Json(result, JsonRequestBehavior.AllowGet);
             }
-            Response.StatusCode = System.Net.HttpStatusCode.BadRequest.GetHashCode();
+            Response.StatusCode = (int)HttpStatusCode.BadRequest;
             return Json(new AJAXGenericErrorMessage() { Error = "Invalid File", Message = "File not selected" }, JsonRequestBehavior.AllowGet);
         }
 

@@ -23,7 +23,7 @@ namespace Telrelor.Web.WebHMI.Controllers
 {
     [Authorisation]
     [Authorize]
-    [AjaxHeadersAttribute]
+    [AjaxHeaders]
     public class DataExportController : ApiController
     {
         [HttpPost]

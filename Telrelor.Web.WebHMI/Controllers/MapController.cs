@@ -91,19 +91,19 @@ namespace Telrelor.Web.WebHMI.Controllers
             var locationView = new MapLocationViewModel();
             foreach (var logger in GetLoggers(filters))
             {
-                var ClientName = "Unknown"; 
+                var clientName = "Unknown"; 
                 var types = new List<string> { "Customer", "FIELD" };
                 if (logger.Type != "WELL") { types.Add("WELL"); }
 
                 var client = logger.GetParent(types.ToArray());
-                if (client != null) { ClientName = client.Name; }
+                if (client != null) { clientName = client.Name; }
 
-                var clientView = locationView.Clients.Where(c => c.Title == ClientName).FirstOrDefault();
+                var clientView = locationView.Clients.Where(c => c.Title == clientName).FirstOrDefault();
                 if (clientView == null)
                 {
                     clientView = new MapLocationClientViewModel()
                     {
-                        Title = ClientName,
+                        Title = clientName,
                         Information = (logger.Header != null && logger.Header.Count > 0) ? string.Join("<br/>", logger.Header) : ""
                     };
                     locationView.Clients.Add(clientView);

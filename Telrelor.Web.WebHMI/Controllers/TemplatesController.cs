@@ -8,13 +8,13 @@ namespace Telrelor.Web.WebHMI.Controllers
 		[HttpGet]
 		public ActionResult DataExport()
 		{
-			return HttpContext.User.IsInRole("Admin") && UserSessionData.UsingSTO ? (ActionResult)View() : View("DataExportSimple");
+			return HttpContext.User.IsInRole("Admin") && UserSessionData.UsingSTO ? View() : View("DataExportSimple");
 		}
 
 		[HttpGet]
 		public ActionResult TrendDataExport()
 		{
-			return HttpContext.User.IsInRole("Admin") && UserSessionData.UsingSTO ? (ActionResult)View() : View("TrendDataExportSimple");
+			return HttpContext.User.IsInRole("Admin") && UserSessionData.UsingSTO ? View() : View("TrendDataExportSimple");
 		}
 
 		[HttpGet]
