@@ -22,9 +22,5 @@ namespace Telrelor.WebHMI.UI.ScadaPro {
         public override string GetTrendLogFilePath(string path) {
             return path.Replace("%s", "LOCALHOST").Replace("%p", SystemSupport.GetProductName());
         }
-
-        public override void SetServer(string url, string scope) {
-            base.SetServer(url, scope);
-        }
     }
 }

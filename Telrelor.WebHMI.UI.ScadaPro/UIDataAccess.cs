@@ -44,7 +44,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
                 if (!headerLoaded && File.Exists(Path.Combine(DashboardsPath, "header.xml")))
                 {
                     try { header = GetDashboard(DashboardsPath, "header.xml", false, mergeDashboards: false); }
-                    catch (Exception ex) { Trace.TraceError("Faield to load 'header.xml'. Error: {0}", ex.Message); }
+                    catch (Exception ex) { Trace.TraceError("Failed to load 'header.xml'. Error: {0}", ex.Message); }
                     headerLoaded = true;
                 }
                 return header;
@@ -60,7 +60,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
                 if (!footerLoaded && File.Exists(Path.Combine(DashboardsPath, "footer.xml")))
                 {
                     try { footer = GetDashboard(DashboardsPath, "footer.xml", false, mergeDashboards: false); }
-                    catch (Exception ex) { Trace.TraceError("Faield to load 'footer.xml'. Error: {0}", ex.Message); }
+                    catch (Exception ex) { Trace.TraceError("Failed to load 'footer.xml'. Error: {0}", ex.Message); }
                     footerLoaded = true;
                 }
                 return footer;
@@ -532,7 +532,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             {
                 DataPoint stage = new DataPoint()
                 {
-                    DataSource = JsonConvert.DeserializeObject<Telrelor.BusinessObjects.Entities.DataSourceProperties>(JsonConvert.SerializeObject(wellbore.NoOfStagesDataPoint.DataSource)),
+                    DataSource = JsonConvert.DeserializeObject<DataSourceProperties>(JsonConvert.SerializeObject(wellbore.NoOfStagesDataPoint.DataSource)),
                     DataConversionProperties = conversion
                 };
                 stage.DisplayProperties = new DataDisplayProperties()
@@ -617,11 +617,11 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             CustomObject customObject = new CustomObject();
             customObject.GroupID = node.Read("GroupID", 0);
             customObject.Type = node.Read("Type", "CustomObjectType");
-            customObject.DataPoints = new List<Telrelor.BusinessObjects.UI.DataPoint>();
+            customObject.DataPoints = new List<DataPoint>();
             foreach (XElement channel in node.Descendants("Channels"))
             {
                 DataPoint channelObject = new DataPoint();
-                channelObject.DataSource = new Telrelor.BusinessObjects.Entities.DataSourceProperties();
+                channelObject.DataSource = new DataSourceProperties();
                 channelObject.DataSource.IsServerUserDefined = channel.Read("UserDefined", false);
                 channelObject.DataSource.Number = channel.Read("SourceChannel", 0);
                 channelObject.DataSource.Prefix = channel.Read("SourceName", "X");
@@ -686,8 +686,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             }
             else
             {
-                var initialUnits = TimeUnits.Minutes;
-                trend.TimeBasedOptions.InitialTimeFrameUnits = initialUnits;
+                trend.TimeBasedOptions.InitialTimeFrameUnits = TimeUnits.Minutes;
             }
 
             trend.DisplayOptions = new TrendDisplayOptions
@@ -879,12 +878,12 @@ namespace Telrelor.WebHMI.UI.ScadaPro
 
             return trend;
         }
-        private Telrelor.BusinessObjects.UI.ControlLimitLine ReadControlLimitLine(XElement lineOption, string name)
+        private ControlLimitLine ReadControlLimitLine(XElement lineOption, string name)
         {
             var nodata = new XElement(name + "Visual");
             var limitElement = lineOption.Descendants(name + "Visual").DefaultIfEmpty(nodata).First();
             var lineVisual = lineOption.Descendants("Visual").First();
-            var limitLine = new Telrelor.BusinessObjects.UI.ControlLimitLine
+            var limitLine = new ControlLimitLine
             {
                 Description = name,
                 Display = lineOption.Read("b" + name + "LimitLine", false),
@@ -1263,7 +1262,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
                 OffsetValue = node.Read("offset", 0),
                 Caption = node.Read("caption", ""),
                 Alignment = (SimpleAlignment)node.Read("alignment", 1),
-                DataSource = new Telrelor.BusinessObjects.Entities.DataSourceProperties() { Server = "LOCALHOST", Prefix = "TIME", Number = 0, IsServerUserDefined = false },
+                DataSource = new DataSourceProperties() { Server = "LOCALHOST", Prefix = "TIME", Number = 0, IsServerUserDefined = false },
                 DisplayProperties = new DataDisplayProperties() { Tag = false, Value = true, ValueWidth = 50, ValuePrecision = 0 },
                 VisualProperties = new DataVisualProperties() { TextFont = XmlExtensions.ReadFont(node), ValueFont = XmlExtensions.ReadFont(node) },
             };
@@ -1339,7 +1338,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
         }
 
         // reads the Telrelor.DataAccess.ScadaPro.SiteToOffice.STODataAccess.GetTreeData XML
-        public Telrelor.BusinessObjects.Entities.TreeNode GetTreeData(int connectionId, string userName)
+        public TreeNode GetTreeData(int connectionId, string userName)
         {
             XDocument document = STODataAccess.GetTreeData(userName);
             if (document != null)
@@ -1353,9 +1352,9 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             }
         }
 
-        public Telrelor.BusinessObjects.Entities.TreeNode ReadTreeData(int connectionId, XDocument treeXML, bool populateLogData)
+        public TreeNode ReadTreeData(int connectionId, XDocument treeXML, bool populateLogData)
         {
-            Telrelor.BusinessObjects.Entities.TreeNode rootTreeNode = ReadNode(treeXML.Root);
+            TreeNode rootTreeNode = ReadNode(treeXML.Root);
             if (populateLogData)
             {
                 foreach (var node in rootTreeNode.DataDescendants)
@@ -1365,7 +1364,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             }
             return rootTreeNode;
         }
-        public void PopulateLogData(int connectionId, Telrelor.BusinessObjects.Entities.TreeNode treeNode)
+        public void PopulateLogData(int connectionId, TreeNode treeNode)
         {
             LoggerInfo loggerInfo = null;
             try
@@ -1420,9 +1419,9 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             }
         }
 
-        public Telrelor.BusinessObjects.Entities.TreeNode ReadNode(XElement treeXML)
+        public TreeNode ReadNode(XElement treeXML)
         {
-            Telrelor.BusinessObjects.Entities.TreeNode treeNode = new Telrelor.BusinessObjects.Entities.TreeNode();
+            TreeNode treeNode = new TreeNode();
             treeNode.Type = treeXML.Name.LocalName;
             treeNode.Name = treeXML.Read("Name", "<Not Defined>");
             treeNode.Path = treeXML.Read("Path", "<Not Defined>");
@@ -1434,7 +1433,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             List<XElement> containers = treeXML.Elements().Where(e => e.Elements().Count() > 0).ToList();
             if (containers.Count() > 0)
             {
-                treeNode.Children = new List<Telrelor.BusinessObjects.Entities.TreeNode>();
+                treeNode.Children = new List<TreeNode>();
                 foreach (XElement container in containers)
                 {
                     var node = ReadNode(container);
