@@ -50,11 +50,11 @@ namespace Telrelor.Scada.Channels
         }
 
         /// <summary>
-        /// Разбирую массив байтов возвращаемый MSGetChannelValues по полям структур
+        /// Parses the byte array that MSGetChannelValues returns into the fields of the structures
         /// </summary>
-        /// <param name="timestamp">Timestamp для каждого запрошенного канала</param>
-        /// <param name="status">Статус для каждого запрошенного канала</param>
-        /// <param name="values">Значения для каждого запрошенного канала</param>
+        /// <param name="timestamp">Timestamp of each requested channel</param>
+        /// <param name="status">Status of each requested channel</param>
+        /// <param name="values">Value of each requested channel</param>
         public static int GetChannelValues(string server, string channels,
             ref List<Common.Common.time_et> timestamp, ref List<D_STATUS> status, ref List<float> values)
         {
@@ -83,7 +83,7 @@ namespace Telrelor.Scada.Channels
                 char[] ch_str = str.ToCharArray();
                 if (char.IsLetter(ch_str[0]))
                 {
-                    //мы в timestamp
+                    //at a timestamp
 
                     t = new Common.Common.time_et();
                     t.time = BitConverter.ToInt32(result, offset);
@@ -98,7 +98,7 @@ namespace Telrelor.Scada.Channels
                 else if (char.IsNumber(ch_str[0]))
                 {
                     val = 0.0F;
-                    //мы в канале
+                    //at a channel
 
                     buf16[0] = result[offset];
                     buf16[1] = result[offset + 1];
@@ -108,28 +108,28 @@ namespace Telrelor.Scada.Channels
   
                     if (stat.error_status == 1)
                     {
-                        //ошибка
+                        //error
                         val = float.NaN;
 
-                        //смещаемся на size(D_STATUS)
+                        //move on by size(D_STATUS)
                         offset += 2 + 2;
                     }
                     else if (stat.an_dig == 1)
                     {
-                        //аналоговый
+                        //analog
 
                         val = BitConverter.ToSingle(result, offset + 4);
 
-                        //смещаемся на size(D_STATUS) + size(float)
+                        //move on by size(D_STATUS) + size(float)
                         offset += 2 + 2 + 4;
  
                     }
                     else
                     {
-                        //дискретный
+                        //digital
                         val = (float)stat.status;
 
-                        //смещаемся на size(D_STATUS)
+                        //move on by size(D_STATUS)
                         offset += 2 + 2;
                     }
 
@@ -183,18 +183,17 @@ namespace Telrelor.Scada.Channels
         }
 
         /// <summary>
-        /// Разбирает массив байтов возвращаемый MSGetChannelConfigs по полям структур
+        /// Parses the byte array that MSGetChannelConfigs returns into the fields of the structures
         /// </summary>
-        /// <param name="timestamp">Timestamp для каждого запрошенного канала</param>
-        /// <param name="configs">Конфигурации для каждого запрошенного канала</param>
+        /// <param name="timestamp">Timestamp of each requested channel</param>
+        /// <param name="configs">Configuration of each requested channel</param>
         public static int GetChannelConfigs(string server, string channels,
             ref List<Common.Common.time_et> timestamp, ref List<CHAN_CONFIG> configs)
         {
-            byte[] result = new byte[32768];
+            byte[] result = new byte[ConfigsBufferSize(channels)];
             int ret;
             int offset = 0;
 
-            result = new byte[ConfigsBufferSize(channels)];
             ret = MSGetChannelConfigs(server, channels, result);
 
             if (Encoding.UTF8.GetString(result, offset, 1) != "1") return (-1);
@@ -213,7 +212,7 @@ namespace Telrelor.Scada.Channels
                 char[] ch_str = str.ToCharArray();
                 if (char.IsLetter(ch_str[0]))
                 {
-                    //мы в timestamp
+                    //at a timestamp
 
                     t = new Common.Common.time_et();
                     t.time = BitConverter.ToInt32(result, offset);
@@ -251,7 +250,7 @@ namespace Telrelor.Scada.Channels
 
                     if ((config.type & 0x01) == 0)
                     {
-                        //аналоговый
+                        //analog
                         CopyByteToANCHAN(buf16, ref config);
                         config.chan.an.units = Encoding.Default.GetString(result, offset + 32, OLD_UNITS_SIZE).Replace("\0", "");
                         if (config.chan.an.units.Length == OLD_UNITS_SIZE)
@@ -274,7 +273,7 @@ namespace Telrelor.Scada.Channels
                         config.chan.an.al_lo_priority = (UInt16)(BitConverter.ToUInt16(result, offset + 73) % 256);
 
                         config.chan.an.al_er_priority = (UInt16)(BitConverter.ToUInt16(result, offset + 165) % 256);
-                        config.chan.an.al_er_delay = (UInt16)(BitConverter.ToUInt16(result, offset + 166));
+                        config.chan.an.al_er_delay = BitConverter.ToUInt16(result, offset + 166);
 
                         config.chan.an.wn_high = BitConverter.ToSingle(result, offset + 176);
                         config.chan.an.wn_low = BitConverter.ToSingle(result, offset + 180);
@@ -284,7 +283,7 @@ namespace Telrelor.Scada.Channels
                     }
                     else
                     {
-                        //дискретный
+                        //digital
                         CopyByteToDIGCHAN(buf16, ref config);
 
 
@@ -295,9 +294,9 @@ namespace Telrelor.Scada.Channels
                         config.chan.dig.al_message = Encoding.Default.GetString(result, offset + 97, MSG_SIZE).Replace("\0", "");
                         
                         config.chan.dig.al_er_priority = (UInt16)(BitConverter.ToUInt16(result, offset + 186) % 256);
-                        config.chan.dig.al_er_delay = (UInt16)(BitConverter.ToUInt16(result, offset + 188));
+                        config.chan.dig.al_er_delay = BitConverter.ToUInt16(result, offset + 188);
 
-                        config.chan.dig.al_delay = (UInt16)(BitConverter.ToUInt16(result, offset + 190));
+                        config.chan.dig.al_delay = BitConverter.ToUInt16(result, offset + 190);
                         
                     }
 
@@ -384,7 +383,7 @@ namespace Telrelor.Scada.Channels
 
         #endregion
 
-        #region REM find a
+        #region RemReadAn
 
         [DllImport(@"ms_scada_native.dll", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         public static extern int rem_read_an
@@ -411,7 +410,7 @@ namespace Telrelor.Scada.Channels
 
         #endregion
 
-        #region REM find d
+        #region RemReadStat
 
         [DllImport(@"ms_scada_native.dll", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         private static extern int rem_read_stat
@@ -438,7 +437,7 @@ namespace Telrelor.Scada.Channels
 
         #endregion
 
-        #region REM find conf
+        #region RemReadConfig
 
         [DllImport(@"ms_scada_native.dll", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         private static extern Int32 rem_read_config

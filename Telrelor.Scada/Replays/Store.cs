@@ -13,7 +13,7 @@ using static Telrelor.Scada.Common.Common;
 namespace Telrelor.Scada.Replays
 {
 	/// <summary>
-	/// Wrapper class for all the SCAD Archiver functions
+	/// Wrapper class for all the SCADA Archiver functions
 	/// </summary>
 	public class Store
 	{
@@ -91,12 +91,10 @@ namespace Telrelor.Scada.Replays
 		/// <returns>Text was retrieved successfully</returns>
 		public static bool StoreGetTextSection(int connectionID, string serverName, string sectionName, ref string textBuffer, ref UInt32 textSize)
 		{
-			bool b = false;
-
 			int maxSize = Convert.ToInt32(textSize) + 1;
 			StringBuilder textBufferSb = new StringBuilder(maxSize);
 
-			b = Store_Get_TextSection(connectionID, serverName, sectionName, textBufferSb, ref textSize);
+			bool b = Store_Get_TextSection(connectionID, serverName, sectionName, textBufferSb, ref textSize);
 
 			textBuffer = textBufferSb.ToString();
 
@@ -121,21 +119,19 @@ namespace Telrelor.Scada.Replays
 		/// <returns>Channel series were retrieved successfully</returns>
 		public static bool StoreGetChannelSeries(int connectionID, string serverName, bool bStartTime, ref time_et startTime, bool bStopTime, ref time_et stopTime, string channelsList, ref uint noLogs, ref time_et[] times, ref float[] values, ref string textBuffer, ref uint textSize, ref bool bLive)
 		{
-			bool b = false;
-
 			IntPtr valuesPtr = Marshal.AllocHGlobal(values.Length * Marshal.SizeOf(typeof(float)));
 			IntPtr timesPtr = Marshal.AllocHGlobal(times.Length * Marshal.SizeOf(typeof(Int64)));
 
 			StringBuilder textBufferSb = new StringBuilder(Convert.ToInt32(textSize) + 1);
-			b = Store_Get_Channel_Series(connectionID, serverName, bStartTime, ref startTime, bStopTime, ref stopTime, channelsList, ref noLogs, timesPtr, valuesPtr, textBufferSb, ref textSize, ref bLive);
+			bool b = Store_Get_Channel_Series(connectionID, serverName, bStartTime, ref startTime, bStopTime, ref stopTime, channelsList, ref noLogs, timesPtr, valuesPtr, textBufferSb, ref textSize, ref bLive);
 
 			int cntChannels = CountChannels(channelsList);
 			Marshal.Copy(valuesPtr, values, 0, Convert.ToInt32(noLogs) * cntChannels);
 
 			for (int i = 0; i < Convert.ToInt32(noLogs); i++)
 			{
-				IntPtr times_i_ptr = new IntPtr(timesPtr.ToInt64() + i * Marshal.SizeOf(typeof(time_et)));
-				times[i] = (time_et)Marshal.PtrToStructure(times_i_ptr, (typeof(time_et)));
+				IntPtr timePtr = new IntPtr(timesPtr.ToInt64() + i * Marshal.SizeOf(typeof(time_et)));
+				times[i] = (time_et)Marshal.PtrToStructure(timePtr, typeof(time_et));
 			}
 
 			Marshal.FreeHGlobal(valuesPtr);
@@ -151,29 +147,25 @@ namespace Telrelor.Scada.Replays
 		/// </summary>
 		public static bool StoreGetGraphFilteredChannelValues(int connectionID, string serverName, bool bStartTime, ref time_et startTime, bool bStopTime, ref time_et stopTime, ref string channelsList, UInt32 graphTimePixelResolution, ref UInt32 noLogs, ref time_et_open_close[] times, ref fvalue_open_close[] values, ref string textBuffer, ref UInt32 textSize, ref bool bLive)
 		{
-			bool b = false;
-
-			int totalValues = values.Length;
-
 			IntPtr valuesPtr = Marshal.AllocHGlobal(values.Length * Marshal.SizeOf(typeof(Single)) * Marshal.SizeOf(typeof(fvalue_open_close)));
 
 			IntPtr timesPtr = Marshal.AllocHGlobal(times.Length * Marshal.SizeOf(typeof(Int64)) * Marshal.SizeOf(typeof(time_et_open_close)));
 
 			StringBuilder textBufferSb = new StringBuilder(Convert.ToInt32(textSize) + 1);
 
-			b = Store_Get_GraphFiltered_Channel_Series(connectionID, serverName, bStartTime, ref startTime, bStopTime, ref stopTime, channelsList, graphTimePixelResolution, ref noLogs, timesPtr, valuesPtr, textBufferSb, ref textSize, ref bLive);
+			bool b = Store_Get_GraphFiltered_Channel_Series(connectionID, serverName, bStartTime, ref startTime, bStopTime, ref stopTime, channelsList, graphTimePixelResolution, ref noLogs, timesPtr, valuesPtr, textBufferSb, ref textSize, ref bLive);
 
 			int cntChannels = CountChannels(channelsList);
 			for (int i = 0; i < Convert.ToInt32(noLogs) * cntChannels; i++)
 			{
-				IntPtr valuesPtr_i_ptr = new IntPtr(valuesPtr.ToInt64() + i * Marshal.SizeOf(typeof(fvalue_open_close)));
-				values[i] = (fvalue_open_close)Marshal.PtrToStructure(valuesPtr_i_ptr, (typeof(fvalue_open_close)));
+				IntPtr valuePtr = new IntPtr(valuesPtr.ToInt64() + i * Marshal.SizeOf(typeof(fvalue_open_close)));
+				values[i] = (fvalue_open_close)Marshal.PtrToStructure(valuePtr, typeof(fvalue_open_close));
 			}
 
 			for (int i = 0; i < Convert.ToInt32(noLogs); i++)
 			{
-				IntPtr times_i_ptr = new IntPtr(timesPtr.ToInt64() + i * Marshal.SizeOf(typeof(time_et_open_close)));
-				times[i] = (time_et_open_close)Marshal.PtrToStructure(times_i_ptr, (typeof(time_et_open_close)));
+				IntPtr timePtr = new IntPtr(timesPtr.ToInt64() + i * Marshal.SizeOf(typeof(time_et_open_close)));
+				times[i] = (time_et_open_close)Marshal.PtrToStructure(timePtr, typeof(time_et_open_close));
 			}
 
 			Marshal.FreeHGlobal(valuesPtr);
@@ -230,21 +222,21 @@ namespace Telrelor.Scada.Replays
 		public static DataExportSettings ReadDataExportSettingsRelativeToLog(string logFilePath)
 		{
 			string settingsFolder = Replication.Replication.GetDirectory(logFilePath, "ORC_REPLAY_OPTIONS");
-			string[] exportExportFiles = Directory.GetFiles(settingsFolder, "*.webhmi.mec");
+			string[] exportFiles = Directory.GetFiles(settingsFolder, "*.webhmi.mec");
 
 			// If none found, use the default export settings folder
-			if (exportExportFiles.Length == 0)
+			if (exportFiles.Length == 0)
 			{
 				string backupSettingsFolder = Replication.Replication.GetDirectory(".", "ORC_WEBHMI") + @"\DEFAULT\EXPORT SETTINGS";
-				exportExportFiles = Directory.GetFiles(backupSettingsFolder, "*.webhmi.mec");
+				exportFiles = Directory.GetFiles(backupSettingsFolder, "*.webhmi.mec");
 
-				if (exportExportFiles.Length == 0)
+				if (exportFiles.Length == 0)
 				{
 					throw new FileNotFoundException(string.Format("No export file (.webhmi.mec) was found in folder {0} or {1}", settingsFolder, backupSettingsFolder));
 				}
 			}
 
-			return Export.ReadDataExportSettingsFromFile(exportExportFiles.FirstOrDefault());
+			return Export.ReadDataExportSettingsFromFile(exportFiles.FirstOrDefault());
 		}
 
 		/// <summary>

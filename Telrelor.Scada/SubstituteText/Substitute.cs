@@ -48,9 +48,9 @@ namespace Telrelor.Scada.SubstituteText
         //*******************************************************************
         public static void SubstituteText(String server, ref String destination, String source, int size)
         {
-            StringBuilder ptr = new StringBuilder(size);
-            Substitute_Text(server, ptr, source, size);
-            destination = ptr.ToString();
+            StringBuilder buffer = new StringBuilder(size);
+            Substitute_Text(server, buffer, source, size);
+            destination = buffer.ToString();
         }
 
         //*******************************************************************
@@ -66,9 +66,9 @@ namespace Telrelor.Scada.SubstituteText
         //*******************************************************************
         public static void SubstituteDelimitedText(String server, ref String destination, String source, int size)
         {
-            StringBuilder ptr = new StringBuilder(size);
-            Substitute_Delimited_Text(server, ptr, source, size);
-            destination = ptr.ToString();
+            StringBuilder buffer = new StringBuilder(size);
+            Substitute_Delimited_Text(server, buffer, source, size);
+            destination = buffer.ToString();
         }
 
 
@@ -85,9 +85,9 @@ namespace Telrelor.Scada.SubstituteText
         //*******************************************************************
         public static void SubstituteTextPath(String server, ref String destination, String source, int size)
         {
-            StringBuilder ptr = new StringBuilder(size);
-            Substitute_Text_Path(server, ptr, source, size);
-            destination = ptr.ToString();
+            StringBuilder buffer = new StringBuilder(size);
+            Substitute_Text_Path(server, buffer, source, size);
+            destination = buffer.ToString();
         }
 
     }

@@ -47,7 +47,7 @@ namespace Telrelor.Scada.SystemRequests
         //
         //Parameters:	(in) server: The Host name or ip address of the server 
         //
-        //Description: Disbales the system
+        //Description: Disables the system
         //
         //Return Value: Nonzero if successful.  Zero otherwise.
         //
