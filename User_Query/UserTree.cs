@@ -264,7 +264,7 @@ namespace User_Query
         /// <returns></returns>
         private static string[] SplitPath(string strPath)
         {
-            // Parces the strPath string and removes any occurances of "UP_User"
+            // Parses the strPath string and removes any occurrences of "UP_User"
             // or UP_Administrators" from it.
             if (strPath.Contains("UP_Administrators"))
             {
@@ -285,9 +285,7 @@ namespace User_Query
                 if (strPath.StartsWith("_"))
                     strPath = strPath.Substring(1);
 
-                string[] strSplit = new string[5];
-
-                strSplit = strPath.Split('_');
+                string[] strSplit = strPath.Split('_');
 
                 return strSplit;
             }
@@ -391,8 +389,8 @@ namespace User_Query
         private static XElement CreateNode(int nlevel, DirectoryInfo directory, int nAccessLevel)
         {
             string strInfo = "";
-            float flat = 0;
-            float flon = 0;
+            float lat = 0;
+            float lon = 0;
 
             switch (nlevel)
             {
@@ -423,7 +421,7 @@ namespace User_Query
                     break;
             }
 
-            Replication.GetReplicationPosition(".", directory.FullName, "", ref flon, ref flat);
+            Replication.GetReplicationPosition(".", directory.FullName, "", ref lat, ref lon);
 
             int userLimit = Replication.GetReplicationUserLimit(".", directory.FullName, "");
             string strUserLimit = userLimit.ToString();
@@ -437,8 +435,8 @@ namespace User_Query
                 new XElement("AdminAccess", nAccessLevel.ToString()),
                 new XElement("Name", directory.Name),
                 new XElement("Path", directory.FullName),
-                new XElement("Latitude", flon.ToString()),
-                new XElement("Longitude", flat.ToString()),
+                new XElement("Latitude", lat.ToString()),
+                new XElement("Longitude", lon.ToString()),
                 new XElement("UserLimit", strUserLimit)
             );
 
@@ -478,8 +476,7 @@ namespace User_Query
                 dictUserList.Sort();
                 foreach (var key in dictUserList)
                 {
-                    string strName = key;
-                    dict.Add(strName, dictUser[strName]);
+                    dict.Add(key, dictUser[key]);
                 }
             }
             if (dictAdmin.Count > 0)
@@ -488,8 +485,7 @@ namespace User_Query
                 dictAdminList.Sort();
                 foreach (var key in dictAdminList)
                 {
-                    string strName = key;
-                    dict.Add(strName, dictAdmin[strName]);
+                    dict.Add(key, dictAdmin[key]);
                 }
             }
             return dict;

@@ -12,9 +12,7 @@ namespace User_Query
         // This method returns the context type used for account lookups.
         public static ContextType GetContextType()
         {
-            ContextType strContext = ContextType.Machine;
-
-            return strContext;
+            return ContextType.Machine;
         }
 
         /// <summary>
@@ -295,8 +293,8 @@ namespace User_Query
                         // Check to see if the user limit has already been reached, but ONLY
                         // if the user limit being set is not EMPTY.
 
-                        ContextType strContextType = GetContextType();
-                        PrincipalContext context = new PrincipalContext(strContextType);
+                        ContextType contextType = GetContextType();
+                        PrincipalContext context = new PrincipalContext(contextType);
                         GroupPrincipal group = GetGroup(context, strGroup);
 
                         if (group == null)
@@ -355,8 +353,8 @@ namespace User_Query
         /// </summary>
         public static void CheckAccessRights(UserPrincipal userPrincipal)
         {
-            ContextType strContextType = GetContextType();
-            PrincipalContext context = new PrincipalContext(strContextType);
+            ContextType contextType = GetContextType();
+            PrincipalContext context = new PrincipalContext(contextType);
 
             /**
              * * The following code checks user's group policies
