@@ -49,7 +49,7 @@ namespace Telrelor.Tests
         [Fact]
         public void SettingsMapToTheNativeConfigAndBackThroughAMecFile()
         {
-            var config = Sample().toConfigStruct();
+            var config = Sample().ToConfigStruct();
             Assert.Equal((byte)(Flags.ORT_DATA | Flags.ORT_TAGS_HEADER | Flags.ORT_LOG_HEADER), config.replay_type);
             Assert.Equal(1588327200, config.start_time);
 

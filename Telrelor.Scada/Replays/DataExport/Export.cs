@@ -26,7 +26,7 @@ namespace Telrelor.Scada.Replays.DataExport
                 byte[] structBytes = new byte[size];
                 Buffer.BlockCopy(bytes, 0, structBytes, 0, Math.Min(size, bytes.Length));
                 Marshal.Copy(structBytes, 0, ptr, size);
-                return ((IBMR_CONFIG)Marshal.PtrToStructure(ptr, typeof(IBMR_CONFIG))).toExportSettings();
+                return ((IBMR_CONFIG)Marshal.PtrToStructure(ptr, typeof(IBMR_CONFIG))).ToExportSettings();
             }
             finally
             {
@@ -41,7 +41,7 @@ namespace Telrelor.Scada.Replays.DataExport
         public static string CreateMecFileFromSettings(DataExportSettings settings)
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".webhmi.mec");
-            File.WriteAllBytes(path, settings.toConfigStruct().getBytes());
+            File.WriteAllBytes(path, settings.ToConfigStruct().GetBytes());
             return path;
         }
 

@@ -9,12 +9,12 @@ namespace Telrelor.Scada.Replays.DataExport
 {
 	public static class Extensions
 	{
-		public static DataExportSettings toExportSettings(this IBMR_CONFIG config)
+		public static DataExportSettings ToExportSettings(this IBMR_CONFIG config)
 		{
 			var settings = new DataExportSettings();
 
 			settings.Source.ExportChannelSelection = (ExportSelection)config.replay_sel;
-			settings.Source.ChannelListSource = toASCIIString(config.chanlist);
+			settings.Source.ChannelListSource = ToASCIIString(config.chanlist);
 			settings.Source.UseStartDate = Convert.ToBoolean(config.start_on);
 			settings.Source.UseStopDate = Convert.ToBoolean(config.stop_on);
 			settings.Legacy.AppendOn = config.append_on;
@@ -23,12 +23,12 @@ namespace Telrelor.Scada.Replays.DataExport
 
 			settings.Content.ChannelsToExport = config.rep_chan.Select(ch => new ChannelRange()
 			{
-				ChannelPrefix = toASCIIString(ch.prefix.TakeWhile(b => !b.Equals((byte)0)).ToArray()),
+				ChannelPrefix = ToASCIIString(ch.prefix.TakeWhile(b => !b.Equals((byte)0)).ToArray()),
 				From = ch.from,
 				To = ch.to
 			}).ToList();
 
-			settings.Content.CustomHeader = toASCIIString(config.title);
+			settings.Content.CustomHeader = ToASCIIString(config.title);
 			settings.Content.DataSheet.DateTimeColumn.DisplayDate = Convert.ToBoolean(config.date_display);
 			settings.Content.TextLogHeaderSheet.DateTimeFormat = Convert.ToInt32(config.hw_longdateformat);
 			settings.Content.TextLogHeaderSheet.ExportTextLogsDateTime = Convert.ToBoolean(config.thw_date_display);
@@ -55,12 +55,12 @@ namespace Telrelor.Scada.Replays.DataExport
 			settings.Content.HeaderType = (DataExportHeaderTypes)Convert.ToInt32(config.header_on);
 			settings.Content.LoggerHeaderSheet.Export = Convert.ToBoolean(config.text_header_worksheet);
 
-			settings.Destination.Delimiter = toASCIIString(config.sepstring);
-			settings.Destination.EndLine = toASCIIString(config.eolstring);
-			settings.Destination.FileName = toASCIIString(config.file_name);
+			settings.Destination.Delimiter = ToASCIIString(config.sepstring);
+			settings.Destination.EndLine = ToASCIIString(config.eolstring);
+			settings.Destination.FileName = ToASCIIString(config.file_name);
 			settings.Destination.FileType = (FileTypes)Convert.ToInt32(config.file_type);
 			settings.Destination.MultipleExcelFiles = Convert.ToBoolean(config.split_files);
-			settings.Destination.Template = Convert.ToBoolean(config.excel_template) ? toASCIIString(config.template_name) : null;
+			settings.Destination.Template = Convert.ToBoolean(config.excel_template) ? ToASCIIString(config.template_name) : null;
 			settings.Destination.ValueWidth = Convert.ToInt32(config.value_width);
 			settings.Destination.ValuePrecision = Convert.ToInt32(config.value_precision);
 
@@ -79,7 +79,7 @@ namespace Telrelor.Scada.Replays.DataExport
 			return settings;
 		}
 
-		public static byte[] getBytes(this IBMR_CONFIG config)
+		public static byte[] GetBytes(this IBMR_CONFIG config)
 		{
 			int size = Marshal.SizeOf(config);
 			IntPtr ptr = Marshal.AllocHGlobal(size);
@@ -93,12 +93,12 @@ namespace Telrelor.Scada.Replays.DataExport
 			return structBytes;
 		}
 
-		public static IBMR_CONFIG toConfigStruct(this DataExportSettings settings)
+		public static IBMR_CONFIG ToConfigStruct(this DataExportSettings settings)
 		{
 			IBMR_CONFIG config = new IBMR_CONFIG();
 
 			config.replay_sel = (byte)settings.Source.ExportChannelSelection;
-			config.chanlist = settings.Source.ChannelListSource.toArrayOfBytes(256);
+			config.chanlist = settings.Source.ChannelListSource.ToArrayOfBytes(256);
 			config.start_time = Convert.ToInt32(settings.Source.FromDate.DateTimeToTimeet());
 			config.stop_time = Convert.ToInt32(settings.Source.ToDate.DateTimeToTimeet());
 			config.start_on = Convert.ToByte(settings.Source.UseStartDate);
@@ -109,13 +109,13 @@ namespace Telrelor.Scada.Replays.DataExport
 			for (int i = 0; i < settings.Content.ChannelsToExport.Count; i++)
 			{
 				CHAN_RANGE channelRange = new CHAN_RANGE();
-				channelRange.prefix = settings.Content.ChannelsToExport.ElementAt(i).ChannelPrefix.toArrayOfBytes(2);
+				channelRange.prefix = settings.Content.ChannelsToExport.ElementAt(i).ChannelPrefix.ToArrayOfBytes(2);
 				channelRange.from = Convert.ToUInt16(settings.Content.ChannelsToExport.ElementAt(i).From);
 				channelRange.to = Convert.ToUInt16(settings.Content.ChannelsToExport.ElementAt(i).To);
 				config.rep_chan[i] = channelRange;
 			}
 
-			config.title = settings.Content.CustomHeader.toArrayOfBytes(2049);
+			config.title = settings.Content.CustomHeader.ToArrayOfBytes(2049);
 			config.date_display = Convert.ToByte(settings.Content.DataSheet.DateTimeColumn.DisplayDate);
 
 			config.nLongDateFormat = Convert.ToUInt32(settings.Content.DataSheet.DateTimeColumn.DateTimeFormat);
@@ -156,12 +156,12 @@ namespace Telrelor.Scada.Replays.DataExport
 				config.file_type = Convert.ToByte(settings.Destination.FileType);
 			}
 
-			config.sepstring = settings.Destination.Delimiter.toArrayOfBytes(0x03);
-			config.eolstring = settings.Destination.EndLine.toArrayOfBytes(0x03);
-			config.file_name = settings.Destination.TemporaryFilePath.toArrayOfBytes(1284);
+			config.sepstring = settings.Destination.Delimiter.ToArrayOfBytes(0x03);
+			config.eolstring = settings.Destination.EndLine.ToArrayOfBytes(0x03);
+			config.file_name = settings.Destination.TemporaryFilePath.ToArrayOfBytes(1284);
 			config.split_files = Convert.ToByte(settings.Destination.MultipleExcelFiles ? 1 : 0);
 			config.excel_template = Convert.ToByte(settings.Destination.Template != null);
-			config.template_name = settings.Destination.Template.toArrayOfBytes(260);
+			config.template_name = settings.Destination.Template.ToArrayOfBytes(260);
 			config.value_width = Convert.ToUInt32(settings.Destination.ValueWidth);
 			config.value_precision = Convert.ToUInt32(settings.Destination.ValuePrecision);
 
@@ -179,7 +179,7 @@ namespace Telrelor.Scada.Replays.DataExport
 			return config;
 		}
 
-		public static byte[] toArrayOfBytes(this string text, int arraySize)
+		public static byte[] ToArrayOfBytes(this string text, int arraySize)
 		{
 			byte[] buffer = new byte[arraySize];
 			if (text != null)
@@ -194,7 +194,7 @@ namespace Telrelor.Scada.Replays.DataExport
 			return buffer;
 		}
 
-		public static string toASCIIString(this byte[] text)
+		public static string ToASCIIString(this byte[] text)
 		{
 			int cutAt = Array.IndexOf(text, (byte)0);
 			if (cutAt != -1)
