@@ -451,16 +451,15 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             dropdown.ValueEntry = node.Read("valueEntry", false);
             dropdown.DigitalValueEntry = node.Read("digitalValueEntry", false);
             
-            List<string> myList = new List<string>();
-            foreach (XElement e in node.Descendants("ContentList").Descendants<XElement>())
+            List<string> listContent = new List<string>();
+            foreach (XElement e in node.Descendants("ContentList").Descendants())
             {
                 if (e != null)
                 {
-                    string s = e.Value.ToString();
-                    myList.Add(s);
+                    listContent.Add(e.Value);
                 }
             }     
-            dropdown.ListContent = myList;
+            dropdown.ListContent = listContent;
 
             dropdown.DataPoint.VisualProperties.TextFont = XmlExtensions.ReadFont(descFontNode);
             dropdown.DataPoint.VisualProperties.TextColor = XmlExtensions.ReadColor(descFontNode, "fontColour", 0x0);
@@ -487,7 +486,7 @@ namespace Telrelor.WebHMI.UI.ScadaPro
             dropdown.DataPoint.VisualProperties.ErrorIndicationStyle = (IndicationStyle)node.Read("errorIndicationStyle", 0);
             dropdown.DataPoint.VisualProperties.ErrorIndicationColor = XmlExtensions.ReadColor(node, "errorIndicationColour", 0xff);
 
-            // overwritting the value width and setting it to 100 to make sure the selected item appears
+            // overwriting the value width and setting it to 100 to make sure the selected item appears
             dropdown.DataPoint.DisplayProperties.ValueWidth = 100;
             return dropdown;
         }
