@@ -18,23 +18,23 @@ namespace Telrelor.Web.WebHMI.Logging
         }
 
         public void Debug(string message) => Write("DEBUG", message);
-        public void Debug(string message, params object[] Args) => Write("DEBUG", string.Format(message, Args));
+        public void Debug(string message, params object[] args) => Write("DEBUG", string.Format(message, args));
         public void Debug(string message, Exception ex) => Write("DEBUG", message, ex);
 
         public void Info(string message) => Write("INFO", message);
-        public void Info(string message, params object[] Args) => Write("INFO", string.Format(message, Args));
+        public void Info(string message, params object[] args) => Write("INFO", string.Format(message, args));
         public void Info(string message, Exception ex) => Write("INFO", message, ex);
 
         public void Warn(string message) => Write("WARN", message);
-        public void Warn(string message, params object[] Args) => Write("WARN", string.Format(message, Args));
+        public void Warn(string message, params object[] args) => Write("WARN", string.Format(message, args));
         public void Warn(string message, Exception ex) => Write("WARN", message, ex);
 
         public void Error(string message) => Write("ERROR", message);
-        public void Error(string message, params object[] Args) => Write("ERROR", string.Format(message, Args));
+        public void Error(string message, params object[] args) => Write("ERROR", string.Format(message, args));
         public void Error(string message, Exception ex) => Write("ERROR", message, ex);
 
         public void Fatal(string message) => Write("FATAL", message);
-        public void Fatal(string message, params object[] Args) => Write("FATAL", string.Format(message, Args));
+        public void Fatal(string message, params object[] args) => Write("FATAL", string.Format(message, args));
         public void Fatal(string message, Exception ex) => Write("FATAL", message, ex);
 
         public void Trace(HttpRequestMessage request, string category, System.Web.Http.Tracing.TraceLevel level, Action<TraceRecord> traceAction)
